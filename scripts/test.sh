@@ -12,7 +12,9 @@ total=0; failed=0; rc=0
 for dll in "$OUT"/tests/*/*.Tests.dll; do
   [ -e "$dll" ] || continue
   xml="${dll%.dll}.results.xml"
+  rm -f "$xml"
   mono "$RUNNER" "$dll" -noshadow -parallel none -xml "$xml" || rc=1
+  [ -s "$xml" ] || { echo "$dll: the runner wrote no results"; failed=$((failed + 1)); rc=1; continue; }
   t=$(grep -o 'total="[0-9]*"' "$xml" | head -1 | tr -dc 0-9); f=$(grep -o 'failed="[0-9]*"' "$xml" | head -1 | tr -dc 0-9)
   total=$((total + ${t:-0})); failed=$((failed + ${f:-0}))
 done

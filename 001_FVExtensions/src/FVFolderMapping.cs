@@ -1,10 +1,14 @@
 using System.Collections.Generic;
+using Microsoft.Win32;
 
 namespace FVExtensions
 {
     public class FVFolderMapping
     {
         static Dictionary<string, FVFolderMapping> maps = new Dictionary<string, FVFolderMapping>();
+
+        // Share that holds the default user folders: the WebFoldersRoot setting, else the file server.
+        static string foldersRoot = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Privitec\Viewer\Settings", "WebFoldersRoot", null) as string ?? @"\\10.1.10.13\webfolders\";
 
         private string m_folder;
         private Dictionary<string, string> m_reservedFolders;
@@ -39,7 +43,7 @@ namespace FVExtensions
             {
                 // The path is built from userID on first read and then kept, so a later userID
                 // change leaves it as is unless folder is set to null.
-                if (m_folder == null) m_folder = @"\\10.1.10.13\webfolders\" + userID;
+                if (m_folder == null) m_folder = foldersRoot + userID;
                 return m_folder;
             }
             set

@@ -793,8 +793,8 @@ namespace FVIISApi
 
                         
                         // The true argument and asUI are passed straight to CheckVirtualFolder;
-                        // the framework string is the name of the Framework40 enum value.
-                        IISAdmin.CheckVirtualFolder(siteName, appName, appPath, "Privitec Viewer Terminal Emulator", FrameworkVersionEnum.Framework40.ToString(), appPool, true,asUI);
+                        // the framework string is the name of the Version_4__0 enum value.
+                        IISAdmin.CheckVirtualFolder(siteName, appName, appPath, "Privitec Viewer Terminal Emulator", FrameworkVersionEnum.Version_4__0.ToString(), appPool, true,asUI);
 
                         RegisterASPNET4();
 

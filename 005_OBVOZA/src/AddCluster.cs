@@ -52,8 +52,8 @@ namespace OBVOZA
         private System.Windows.Forms.Label label19;
         private System.Windows.Forms.TextBox txtClusterName;
 
-        private OBVOZA.FVTopScopeNode topNode;
-        private OBVOZA.OBVOZAReg FVReg;
+        private FVTopScopeNode topNode;
+        private OBVOZAReg FVReg;
         private bool asUpdate;
         private FVClusterNode updatingCluster;
 
@@ -481,12 +481,12 @@ namespace OBVOZA
         /// <summary>
         /// Opens in add mode.
         /// </summary>
-        public AddCluster(OBVOZA.FVTopScopeNode topNode, OBVOZA.OBVOZAReg FVReg) : this (topNode, FVReg, null)
+        public AddCluster(FVTopScopeNode topNode, OBVOZAReg FVReg) : this (topNode, FVReg, null)
         {
 
         }
 
-        public AddCluster(OBVOZA.FVTopScopeNode topNode, OBVOZA.OBVOZAReg FVReg, FVClusterNode updatingCluster)
+        public AddCluster(FVTopScopeNode topNode, OBVOZAReg FVReg, FVClusterNode updatingCluster)
         {
             asUpdate = (updatingCluster != null);
             this.updatingCluster = updatingCluster;  

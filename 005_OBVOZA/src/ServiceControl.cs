@@ -3,7 +3,7 @@ using System.ServiceProcess;
 
 namespace OBVOZA
 {
-    public class ServiceControl:ServiceController
+    public partial class ServiceControl:ServiceController
     {
         const string FVServiceName = "Privitec Viewer Emulation Service";
         public string lastMessage;
@@ -34,13 +34,17 @@ namespace OBVOZA
         {
             bool tryc = true;
             
-            if(machineName == "localhost")
+            if(machineName == "localhost" || IsThisMachine(machineName))
                 machineName = ".";
             
             try
             {
                 this.MachineName = machineName;
                 this.ServiceName = FVServiceName;
+            }
+            catch (NotImplementedException) when (machineName == ".")
+            {
+                // Mono has no service control; this machine's service is there to be controlled.
             }
             catch (SystemException se)
             {

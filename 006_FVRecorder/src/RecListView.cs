@@ -67,7 +67,7 @@ namespace FVRecorder
             hdrCreated.Text = "Created";
             hdrCreated.Width = 159;
             hdrSize.Text = "Size";
-            hdrSize.TextAlign = RennoRia.Right;
+            hdrSize.TextAlign = HorizontalAlignment.Right;
             hdrSize.Width = 84;
             hdrModified.Text = "Modified";
             hdrModified.Width = 157;

@@ -17,7 +17,7 @@ namespace VelriRen
         {
             StringBuilder stParameters = new StringBuilder();
 
-            entryType = SchemaType.EntryTypeEnum.CallReturn;
+            entryType = EntryTypeEnum.CallReturn;
             
             // Name falls back to "Start" when the element has no Name attribute.
             Name = TaskSchema.GetAttr(elem, "Name", "Start");

@@ -175,7 +175,7 @@ namespace VelriRen
             {
                 if (span.TotalMilliseconds>options.DelayFlagMilliseconds)
                 {
-                    return new FVWorkItem(ItemSourceEnum.DelayedNextScreen, this.timeStampString, info, "High Host Response Time", "The entry of screen " + beforeScreen.ScreenName + "took longer than "
+                    return new FVWorkItem(ItemSourceEnum.LogHighResponseTime, this.timeStampString, info, "High Host Response Time", "The entry of screen " + beforeScreen.ScreenName + "took longer than "
                         + options.DelayFlagMilliseconds + " and should be investigated for possible missing screens in a NextScreen list or potential logic problems if the active screen timeout isn't increased");
                 }
             }

@@ -6,8 +6,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 namespace VelriRen {
-	public delegate void SizeChangedEvent(double totalHeight, Size screen);
-
 	//Base control for the Log Viewer. Handles all scrolling stuff, delegates painting and logic to LogLine.
 	public class LogViewer : System.Windows.Forms.UserControl {
 		/// <summary>

@@ -5,9 +5,6 @@ using System.IO;
 
 namespace VelriRen
 {
-    public enum LogTypeEnum { SimpleInfo, CodePoint, Navigation };
-    public enum LogClickTypeEnum { None, OverSpan };
-
     public class LogLine
     {
         protected string extraLines;

@@ -36,14 +36,14 @@ namespace VelriRen
 
         public static String GetConfigFileName(string fileName)
         {
-            string comFile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Privitec\VelriRen";
+            string comFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Privitec", "VelriRen");
             if (!Directory.Exists(comFile))
             {
                 Directory.CreateDirectory(comFile);
             }
             // ".cfg" is appended to the given name, so "VelriRen" becomes VelriRen.cfg in the
             // shared folder.
-            comFile += @"\" + fileName + ".cfg";
+            comFile = Path.Combine(comFile, fileName + ".cfg");
             return comFile;
         }
 

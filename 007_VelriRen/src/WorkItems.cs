@@ -7,27 +7,6 @@ using System.Drawing;
 namespace VelriRen
 {
     /// <summary>
-    /// Result of a hit test: which part of an item box a mouse position falls on.
-    /// </summary>
-    public enum ItemClickTypeEnum { None, ExpandContract, ItemSelect };
-    /// <summary>
-    /// Where a work item came from; selects both the type label and the suggestion text shown for
-    /// the item.
-    /// </summary>
-    public enum ItemSourceEnum
-    {
-        LogAlertStuck,
-        LogAlertDefault,
-        LogAlertMissingScreen,
-        LogHighResponseTime,
-        LogWSExcept,
-        LogMonitorComment,
-        LogMonitorChanges,
-        LogMonitorReject,
-        UserEntry
-    };
-
-    /// <summary>
     /// One work item drawn as a box with a type column, an expander and a summary header, plus a
     /// description and suggestions body when expanded. Layout rectangles are set by
     /// CalculateBoxSize and read by the paint and hit-test methods, so sizing must run before

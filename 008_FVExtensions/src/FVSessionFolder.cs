@@ -9,6 +9,8 @@ using System.Text.RegularExpressions;
 using System.Reflection;
 using Microsoft.Win32;
 using System.IdentityModel.Services;
+using SytaLin;
+using MimeTypeMap = MimeTypes;
 
 namespace FVExtensions
 {
@@ -314,7 +316,7 @@ namespace FVExtensions
             string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder).TrimEnd('\\', '/');
             string fullPath = Path.GetFullPath(string.IsNullOrEmpty(path) ? "." : path).TrimEnd('\\', '/');
             return fullPath.Equals(fullBase, StringComparison.OrdinalIgnoreCase)
-                || fullPath.StartsWith(fullBase + @"\", StringComparison.OrdinalIgnoreCase);
+                || fullPath.StartsWith(fullBase + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
 
 
@@ -494,7 +496,7 @@ namespace FVExtensions
                                                         else if (xferType == "SMAC")  
                                                         {
                                                             fscPro.logText("FileSMACXfer", "File '" + fileName + "' is ready to process...");
-                                                            ZendeTia.MacroHost.ClientMacroResponse(sParam, context, saveName);
+                                                            ZendeTia.MacroHost.ClientMacroResponse(sParam, context, new object[] { saveName });
                                                         }
 
                                                         else

@@ -10,14 +10,13 @@ namespace OBVOZA
     public class FVRegistryBase
     {
         /// <summary>
-        /// The key is opened once and cached for the process; because it is static, all derived
-        /// classes share it, so whichever BaseKeyName is set before first use decides the key for
-        /// everyone.
+        /// The key is opened once per settings object and cached; each derived class names its own
+        /// BaseKeyName.
         /// </summary>
-        static private RegistryKey s_rk;
-        static protected string BaseKeyName;
+        private RegistryKey s_rk;
+        protected string BaseKeyName;
 
-        static protected RegistryKey rk
+        protected RegistryKey rk
         {
             get
             {
@@ -41,8 +40,7 @@ namespace OBVOZA
 
         public FVRegistryBase()
         {
-            // Every construction overwrites the shared static BaseKeyName, so a derived
-            // constructor must set it after this one runs.
+            // A derived constructor sets its own name after this one runs.
             BaseKeyName = @"SOFTWARE\Privitec";
         }
 
@@ -139,7 +137,7 @@ namespace OBVOZA
         public MonitorRegistry()
         {
             // This runs after the base constructor, so for this class the base name ends in
-            // FVMonitor, unless the cached key was already opened.
+            // FVMonitor.
             BaseKeyName = @"SOFTWARE\Privitec\FVMonitor";
         }
 

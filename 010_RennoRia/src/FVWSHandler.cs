@@ -238,7 +238,7 @@ namespace RennoRia
                             if (activeException != null || rt.cancelled || !rt.socketOpen || rt.receiveCount <= 0)
                                 break;
 
-                            if (receivedData.msgType == RcvMsgEnum.control)
+                            if (receivedData.msgType == RcvMsgEnum.connect)
                             {
                                 keepSessionAlive = false;
                                 keepSessionMessage = "";
@@ -1021,7 +1021,7 @@ namespace RennoRia
                     if (result.Count > 0)
                         receivedData = new RcvData(Encoding.UTF8.GetString(rcvBuffer, 0, result.Count));
                     else
-                        receivedData = new RcvData("control\nclosed");
+                        receivedData = new RcvData("0\ncontrol\nclosed");
                 }
                 // Any state other than Open, including after a close frame, returns a "socket not
                 // open" result, so the loop stops receiving.
@@ -1183,7 +1183,7 @@ namespace RennoRia
                                     socket.CloseStatus.HasValue ? socket.CloseStatus.ToString() : "null",
                                     socket.CloseStatusDescription != null ? socket.CloseStatusDescription : "null",
                                     socket.State.ToString(), sessionKey), '\t');
-                            receivedData = new RcvData("control\nclosed");
+                            receivedData = new RcvData("0\ncontrol\nclosed");
                         }
                         break;
                     }

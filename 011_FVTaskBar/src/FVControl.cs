@@ -7,9 +7,6 @@ using System.IO;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Runtime.InteropServices;
-using PrivitecUtilities;
-using FVII;
-using FVIIWinForms;
 
 namespace FVTaskBar {
     public class FVControl : System.Windows.Forms.Form {
@@ -74,7 +71,7 @@ namespace FVTaskBar {
                     if (!File.Exists(Registry.PrivitecRootFolder + "bin\\mapper.exe")) {
                         mapperLegacyToolStripMenuItem.Visible = false;
                     }
-                    if (!File.Exists(Registry.PrivitecRootFolder + "bin\\logviewer.exe")) {
+                    if (!File.Exists(Registry.PrivitecRootFolder + "bin\\LogViewer.exe")) {
                         viewApplicationLogsToolStripMenuItem.Visible = false;
                     }
 

@@ -71,7 +71,7 @@ namespace ZendeTia
                 // Stored before sending, so the getter returns the new text even if the send to
                 // the client fails.
                 m_lastStatusBarText = value;
-                serverMacro.ClientStatus(value, MacroMessageType.Normal);
+                serverMacro.ClientStatus(value, MacroMessageType.info);
             }
         }
         #endregion

@@ -1,4 +1,3 @@
-using SciTech.ApiBridge;
 using ZendeTia;
 
 namespace ZendeTia

@@ -1,4 +1,3 @@
-using SciTech.ApiBridge;
 using ZendeTia;
 
 namespace ZendeTia {
@@ -6,7 +5,7 @@ namespace ZendeTia {
     /// Base class for the server macros here. The only addition is the NoError code, which derived
     /// script macros can return or compare against.
     /// </summary>
-    public class ServerVBAMacro : SciTech.ApiBridge.ServerMacro {
+    public class ServerVBAMacro : ServerMacro {
 
         /// <summary>
         /// Zero is the success code.

@@ -9,6 +9,7 @@ internal partial class Module1
 	/// assembly, not looked up in a system DLL at run time. Their signatures have to match the
 	/// native definitions exactly, because nothing checks them during marshaling.
 	/// </summary>
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public unsafe static extern sbyte* GetHLRCText(ushort p0);
@@ -74,6 +75,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public unsafe static extern int UnlinkCaller(_CALLER* p0);
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public unsafe static extern _WHCONTEXT* InitThreadHLContext(int p0);
@@ -122,10 +124,12 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern sbyte* strncpy(sbyte* p0, sbyte* p1, ulong p2);
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public static extern void InitTrace();
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public unsafe static extern int GetAppID(sbyte* p0);
@@ -350,10 +354,12 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	public unsafe static extern _SMFIELD* FindField(_SMAP* p0, sbyte* p1);
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public unsafe static extern _SCN* FindScreen(_LINKCTL* p0, sbyte* p1, int p2);
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public unsafe static extern _SCN* getCurrentScn(_WHCONTEXT* p0);
@@ -387,30 +393,37 @@ internal partial class Module1
 	[DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	public unsafe static extern int CoInitialize(void* p0);
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public static extern int ConnectTermService();
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void SeedSessionKey();
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void InitTermInfo();
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void InitCleanTableA();
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public static extern void InitCustVTKeys();
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public static extern void InitScreenDefs();
 
+	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void GetRegistrySettings();

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" CodeFile="AZSignin.aspx.cs" Inherits="AZSignin" Title="Azure AD Sign In" EnableViewState="false" %>
+<%@ Page Language="C#" Inherits="AZSignin" Title="Azure AD Sign In" EnableViewState="false" %>
 <!DOCTYPE html>
 <html>
 	<head>

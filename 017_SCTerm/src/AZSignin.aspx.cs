@@ -1,5 +1,4 @@
 using System;
-using ASP;
 using System.Web.UI;
 using System.Web.Profile;
 using System.Reflection;
@@ -9,7 +8,7 @@ using Privitec.JalleBex;
 public partial class AZSignin : System.Web.UI.Page
 {
 	protected DefaultProfile Profile { get { return (DefaultProfile)Context.Profile; } }
-	protected global_asax ApplicationInstance { get { return (global_asax)Context.ApplicationInstance; } }
+	protected global::SCTerm.Global ApplicationInstance { get { return (global::SCTerm.Global)Context.ApplicationInstance; } }
 	private static MethodInfo signonMethod;
 	protected string AZSigninURL;
 

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="FVHealth" CodeFile="FVHealth.aspx.cs" %>
+<%@ Page Language="C#" Inherits="FVHealth" %>
 <!DOCTYPE html>
 <html xmlns="http://www.w3.org/1999/xhtml">
 <head runat="server">

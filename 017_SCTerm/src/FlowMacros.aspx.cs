@@ -479,7 +479,7 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
     private string GetPrtFiles(System.Web.HttpRequest request, string sessionKey)
     {
         return SCWebSvc.GetXferJson(ValvoRa.HostConnection.GetSessionPrintFolder(SCWebSvc.GetSessionKey(request, sessionKey)),
-                                    true, true);
+                                    true, true, null, null, null, null);
     }
 
 

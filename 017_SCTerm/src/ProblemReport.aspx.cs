@@ -4,14 +4,13 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privitec.JalleBex;
-using ASP;
 using System.Web.Profile;
 using System.IO;
 
 public partial class ProblemReport : System.Web.UI.Page
 {
 	protected DefaultProfile Profile { get { return (DefaultProfile)Context.Profile; } }
-	protected global_asax ApplicationInstance { get { return (global_asax)Context.ApplicationInstance; } }
+	protected global::SCTerm.Global ApplicationInstance { get { return (global::SCTerm.Global)Context.ApplicationInstance; } }
 
 	protected void Page_Load(object sender, EventArgs e)
 	{

@@ -62,7 +62,7 @@ namespace FVPrinting {
         if (System.IO.File.Exists(printPagesCfgFileName)) {
           string ppName = null;
           Dictionary<string, string> context = null;
-          var cfgLines = Privitec.JalleBex.DebugLogs.ReadConfigFile(printPagesCfgFileName);
+          var cfgLines = Privitec.JalleBex.DebugLogs.ReadConfigFile(printPagesCfgFileName, null);
           foreach (var line in cfgLines) {
             // A "printpage" line starts a new profile and finishes the previous one; a name left
             // out becomes "default". Lines before the first "printpage" are ignored.

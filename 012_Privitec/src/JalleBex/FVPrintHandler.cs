@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using ValvoRa;
 using System.IO;
+using MimeTypes;
 
 namespace JalleBex
 {

@@ -1,6 +1,4 @@
 using System;
-using FVXScreen = FVExtLogger.ScExtScreen;
-using Field = FVExtLogger.Field;
 using ValvoRa;
 
 // Managed Server Side 
@@ -134,7 +132,7 @@ namespace ZendeTia
     //========================================================
     public class FVExSystem
     {
-        public Privitec.JalleBex.ServerMacro macro;
+        public ServerMacro macro;
         protected FVExSessions m_sessions;
         private FVExSession m_activeSession;            // Active session
 
@@ -149,7 +147,7 @@ namespace ZendeTia
         public FVExSessions sessions { get { return m_sessions; } }
         public FVExSession ActiveSession { get { return m_activeSession; } }
 
-        public FVExSystem(Privitec.JalleBex.ServerMacro macro)
+        public FVExSystem(ServerMacro macro)
         {
             this.macro = macro;
             // The active session reuses the macro's existing connection and screen. It has to

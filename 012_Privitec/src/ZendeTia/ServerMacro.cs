@@ -1,4 +1,3 @@
-using FVFiles;
 using Privitec.JalleBex;
 using System;
 using System.Collections;

@@ -94,7 +94,7 @@ namespace ValvoRa
 	}
 
 
-	public class HostAttribute
+	public partial class HostAttribute
 	{
 		private unsafe _SCNCHAR* pScreen;
 		private int pos;
@@ -287,7 +287,7 @@ namespace ValvoRa
 			IntPtr nameHndl = Marshal.StringToHGlobalAnsi(name);
 			pname = (sbyte*)nameHndl.ToPointer();
 			// The lookup is limited to the screen definitions of this connection's application.
-			pScn = Module1.FindScreen(0, pname, pOwner.appID);
+			pScn = Module1.FindScreen(null, pname, pOwner.appID);
 			Marshal.FreeHGlobal(nameHndl);
 			if (pScn == null)
 				throw new SCException("HostScreen.getScreenDef: the screen named "+name+" NOT found in active Screen Definitions");
@@ -496,7 +496,7 @@ namespace ValvoRa
 
 	}
 
-  public class XferInfo
+  public partial class XferInfo
   {
     // Xfer status management
     private unsafe _WHCONTEXT* pWHContext;
@@ -646,6 +646,7 @@ namespace ValvoRa
 		public string sessionPool
 		{
 			get	{return MyPool;}
+			set	{MyPool = value;}
 		}
 
 		public string sessionKey
@@ -715,6 +716,7 @@ namespace ValvoRa
 
 		public string hostName
 		{
+			get	{return MyHostName;}
 			set	{MyHostName = value;}
 		}
 
@@ -880,7 +882,9 @@ namespace ValvoRa
 		JSAPI = 8,
 		FILEXFER = 4,
 		MSOFFICE = 2,
-		MACROS = 1
+		MACROS = 1,
+		ServerExtensions = SERVEXT,
+		fvstUNIVSCREEN = 128
 	}
 
   /// <summary>
@@ -892,7 +896,10 @@ namespace ValvoRa
   /// The order of these members matches the status codes 0 to 8 used in GetXferStatus.
   /// </summary>
   public enum XferStatus {none=0, sendStarted, sendActive, sendFinishedOK, sendFinishedError,
-                          receiveStarted, receiveActive, receiveFinishedOK, receiveFinishedError}
+                          receiveStarted, receiveActive, receiveFinishedOK, receiveFinishedError,
+                          // the names other parts use for the same states
+                          fvxferNone = none, xferInactive = none, fvxferBusy = sendStarted, fvxferSending = sendActive,
+                          Sent = sendFinishedOK, fvxferConfirm = receiveStarted, fvxferReceiving = receiveActive}
 }
 
 namespace b

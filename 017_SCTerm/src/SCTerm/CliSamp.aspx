@@ -1,4 +1,4 @@
-<%@ Page Language="C#" CodeFile="CliSamp.aspx.cs" Inherits="SCTerm.CliSamp" EnableViewState="false" %>
+<%@ Page Language="C#" Inherits="SCTerm.CliSamp" EnableViewState="false" %>
 <!DOCTYPE HTML PUBLIC "-//W3C//DTD HTML 4.0 Transitional//EN" >
 <HTML>
 	<HEAD>

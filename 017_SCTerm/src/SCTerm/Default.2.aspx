@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AspCompat="true" Inherits="SCTerm._FVdefault" CodeFile="default.aspx.cs" %>
+<%@ Page Language="C#" AspCompat="true" Inherits="SCTerm._FVdefault" %>
 <!DOCTYPE html>
 <html>
 	<head>

@@ -33,9 +33,9 @@ namespace SCTerm
         private StringBuilder db = new StringBuilder();
         private StringBuilder ds = new StringBuilder();
 
-        protected ASP.global_asax ApplicationInstance
+        protected global::SCTerm.Global ApplicationInstance
         {
-            get { return (ASP.global_asax)Context.ApplicationInstance; }
+            get { return (global::SCTerm.Global)Context.ApplicationInstance; }
         }
 
         protected string DomainScript()

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="false" Inherits="SCTerm.Welcome" CodeFile="Welcome.aspx.cs" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="SCTerm.Welcome" %>
 <!DOCTYPE html>
 <html>
 	<head>

@@ -12,10 +12,6 @@ namespace SCTerm
 {
 	public partial class _FVdefault : SCBasePage
 	{
-		protected void Page_Load(object sender, System.EventArgs e)
-		{
-
-		}
 		#region Web Form Designer generated code
 		/// <summary>
 		/// Only defers to the base page, whose initialization drives this page.

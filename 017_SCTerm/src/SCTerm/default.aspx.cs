@@ -8,7 +8,7 @@ using Privitec.JalleBex;
 /// </summary>
 namespace SCTerm
 {
-	public partial class _FVdefault:SCPage
+	public partial class _FVdefault:SCBasePage
 	{
 		/// <summary>
 		/// Connects to the host and applies the configured pad character

@@ -571,7 +571,7 @@ namespace Privitec.JalleBex
             RegistryKey hostRK = Registry.LocalMachine.OpenSubKey("Software\\Privitec\\Viewer\\Settings\\Hosts");
 
             cfg.windowsSecurity = auth.Mode == AuthenticationMode.Windows;
-            string[] hostNames = hostRK.GetSubKeyNames(); // get all host entries added
+            string[] hostNames = hostRK == null ? new string[0] : hostRK.GetSubKeyNames(); // get all host entries added (none without the Hosts key)
             foreach (string hostName in hostNames)
             {
                 string key = hostName;

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Configuration;
 using System.Collections.Specialized;
 using System.Runtime.Serialization.Json;
-using Privitec.AppLib;
 
 using ValvoRa;
 

@@ -6,7 +6,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.Win32;
-using Privitec.AppLib;
 
 using ValvoRa;
 
@@ -246,7 +245,7 @@ namespace Privitec.JalleBex
 				HostInfo.CheckUserID(oConn, oScreen, true);
 				if (SCDispatcher.logFolder != null) {
 					DebugLogs data = new DebugLogs(SCDispatcher.logFolder, oConn);
-					data.DbgScreen("TermKey", oScreen, aidKey);
+					data.DbgScreen("TermKey", oScreen, aidKey, null);
 				}
 				oScreen.putCommand(aidKey);
 				HostInfo.CheckUserID(oConn, oScreen, false);

@@ -16,7 +16,7 @@ using System.Security.Cryptography;
 using System.Web.Hosting;
 using System.Security.Principal;
 
-using Privitec.ZendeTia;
+using ZendeTia;
 
 using FVTerm = ValvoRa;
 

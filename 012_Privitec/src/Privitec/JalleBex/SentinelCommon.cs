@@ -9,7 +9,6 @@ using System.Threading;
 using System.Web;
 using System.Diagnostics;
 
-using FVExtLogger;
 
 namespace Privitec.JalleBex
 {

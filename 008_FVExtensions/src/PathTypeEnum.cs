@@ -1,0 +1,10 @@
+namespace FVExtensions
+{
+    // What FVSessionFolder.FileOrDirectory finds at a path.
+    public enum PathTypeEnum
+    {
+        NotFound,
+        File,
+        Directory
+    }
+}

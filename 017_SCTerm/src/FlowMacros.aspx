@@ -1,0 +1,1 @@
+<%@ Page Language="C#" EnableViewState="false" Inherits="Macros_FlowMacros" %>

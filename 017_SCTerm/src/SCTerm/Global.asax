@@ -1,0 +1,1 @@
+<%@ Application Inherits="SCTerm.Global" Language="C#" %>
