@@ -42,7 +42,6 @@ namespace OBVOZA
       public string screenRecogText;
 
       public bool flgDrawAttrs;
-      public bool DisplayChanges;
       public bool ChangesAreAnimated = true;
       public string ExceptionInfo;
 
@@ -57,6 +56,7 @@ namespace OBVOZA
       private int animatedChars = -1;
       private System.Windows.Forms.Timer animateTimer;
       private ThumbSizeInfo m_tsi;
+      private bool m_displayChanges;
       private AttrDrawing attrDrawing;
       private float drawingFontSize;
       private static ScreenAttr defaultAttr = new ScreenAttr(0, 0, 0x20, 0);
@@ -90,6 +90,22 @@ namespace OBVOZA
          {
             m_tsi = value;
             Size = new Size(value.width, value.height);
+            Invalidate();
+         }
+      }
+
+      /// <summary>
+      /// Shows the typed changes over the screen; switched on with ChangesAreAnimated they are
+      /// typed in first.
+      /// </summary>
+      public bool DisplayChanges
+      {
+         get { return m_displayChanges; }
+         set
+         {
+            m_displayChanges = value;
+            if (value && ChangesAreAnimated && IsHandleCreated)
+               AnimateChanges(60, 0);
             Invalidate();
          }
       }

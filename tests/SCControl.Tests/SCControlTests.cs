@@ -121,22 +121,27 @@ namespace FVTaskBar.Tests
             Assert.False(File.Exists(folder + "FlyHL.log"));
         }
 
+        static object Value(string key, string name)
+        {
+            using (Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key))
+                return k.GetValue(name);
+        }
+
         [Fact]
         public void DisplayAtStartupTogglesTheFlagsAndTheRunEntry()
         {
+            const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", settings = @"SOFTWARE\Privitec\Viewer\Settings";
             using (Tray tray = new Tray())
-            using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
-            using (Microsoft.Win32.RegistryKey settings = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Privitec\Viewer\Settings"))
             {
                 Tray.Click(tray.Control, "displayThisIconAtStartupToolStripMenuItem");
-                Assert.Equal(1, settings.GetValue("AutoTrayIcon"));
-                Assert.Equal(Registry.PrivitecRootFolder + @"bin\SCControl.exe", run.GetValue("SCControl"));
+                Assert.Equal(1, Value(settings, "AutoTrayIcon"));
+                Assert.Equal(Registry.PrivitecRootFolder + @"bin\SCControl.exe", Value(run, "SCControl"));
                 Tray.Click(tray.Sim, "displayAtStartupToolStripMenuItem");
-                Assert.Equal(0, settings.GetValue("AutoTrayIcon"));
-                Assert.Null(run.GetValue("SCControl"));
+                Assert.Equal(0, Value(settings, "AutoTrayIcon"));
+                Assert.Null(Value(run, "SCControl"));
                 Tray.Click(tray.Control, "displayThisIconAtStartupToolStripMenuItem");
-                Assert.Equal(2, settings.GetValue("AutoTrayIcon"));
-                Assert.NotNull(run.GetValue("SCControl"));
+                Assert.Equal(2, Value(settings, "AutoTrayIcon"));
+                Assert.NotNull(Value(run, "SCControl"));
             }
         }
 

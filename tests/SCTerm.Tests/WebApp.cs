@@ -94,6 +94,7 @@ namespace SCTerm.Tests
 			var req = (HttpWebRequest)WebRequest.Create(BaseUrl + path);
 			req.Timeout = req.ReadWriteTimeout = 90000;
 			req.AllowAutoRedirect = false;
+			req.UserAgent = "Mozilla/5.0 (X11; Linux aarch64) SCTerm.Tests";
 			req.CookieContainer = cookies;
 			if (headers != null)
 				foreach (var h in headers)

@@ -167,14 +167,16 @@ namespace ValvoRa
 
 		/// <summary>
 		/// Leaves the session: "reserve" keeps it for its key, "release" gives a pooled session back
-		/// to its pool, "stop" ends it, "switch" and "@x-a" only detach this connection. Without a
+		/// to its pool, "stop" ends it, "switch" and "@x-a" (and any leave of a monitoring or send-only
+		/// connection) only detach this connection. Without a
 		/// connection there is nothing to leave.
 		/// </summary>
 		public void disconnect(string mode)
 		{
 			if (!fConnected)
 				return;
-			string how = mode == null ? "" : mode.ToLower();
+			// A monitoring or send-only connection never owns the session: it only detaches.
+			string how = fSessionMonitor || fSessionSendOnly ? "@x-a" : mode == null ? "" : mode.ToLower();
 			fConnected = false;
 			pScreen = null;
 			int rc;
@@ -386,6 +388,8 @@ namespace ValvoRa
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { return Info("macroRequestReady").macroRequestReady; }
+			[param: MarshalAs(UnmanagedType.U1)]
+			set { SetInfo("macroRequestReady", value ? "true" : "false"); }
 		}
 
 		public void signalMacroRequest()

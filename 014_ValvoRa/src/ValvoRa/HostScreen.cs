@@ -89,11 +89,13 @@ namespace ValvoRa
 		public int cursorRow
 		{
 			get { ScreenSnapshot s = Snap("cursorRow"); return s.cursorOffset / s.cols + 1; }
+			set { moveCursor(value, cursorCol); }
 		}
 
 		public int cursorCol
 		{
 			get { ScreenSnapshot s = Snap("cursorCol"); return s.cursorOffset % s.cols + 1; }
+			set { moveCursor(cursorRow, value); }
 		}
 
 		/// <summary>

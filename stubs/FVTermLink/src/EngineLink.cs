@@ -19,13 +19,16 @@ namespace FVTermLink
 		private static IFVTermEngine engine;
 
 		/// <summary>
-		/// The engine port: registry HKLM\SOFTWARE\Privitec\Viewer\Settings "EnginePort", else the
-		/// environment's FV_ENGINE_PORT, else 18083.
+		/// The engine port: the environment's FV_ENGINE_PORT (scripts/env.sh), else registry
+		/// HKLM\SOFTWARE\Privitec\Viewer\Settings "EnginePort", else 18083; the service reads it the same way.
 		/// </summary>
 		public static int Port
 		{
 			get
 			{
+				int port;
+				if (int.TryParse(Environment.GetEnvironmentVariable("FV_ENGINE_PORT"), out port))
+					return port;
 				try {
 					using (RegistryKey key = Registry.LocalMachine.OpenSubKey(SettingsKey)) {
 						object v = key == null ? null : key.GetValue(PortValue);
@@ -34,9 +37,6 @@ namespace FVTermLink
 					}
 				} catch (Exception) {
 				}
-				int port;
-				if (int.TryParse(Environment.GetEnvironmentVariable("FV_ENGINE_PORT"), out port))
-					return port;
 				return 18083;
 			}
 		}

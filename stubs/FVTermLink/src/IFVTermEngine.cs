@@ -5,8 +5,8 @@
 //
 // CONTRACT (owned by the ValvoRa side; the service implements it; changes are noted at the bottom)
 // ------------------------------------------------------------------------------------------------
-// Publishing: the service registers a TcpChannel bound to 127.0.0.1 on EngineLink.Port (registry
-// HKLM\SOFTWARE\Privitec\Viewer\Settings "EnginePort", DWORD; else env FV_ENGINE_PORT; else 18083) and
+// Publishing: the service registers a TcpChannel bound to 127.0.0.1 on EngineLink.Port (env FV_ENGINE_PORT;
+// else registry HKLM\SOFTWARE\Privitec\Viewer\Settings "EnginePort", DWORD; else 18083) and
 // publishes ONE object (WellKnownObjectMode.Singleton or RemotingServices.Marshal) of a class
 // ": MarshalByRefObject, IFVTermEngine" under the URI EngineLink.ObjectUri ("FVTermEngine"). Override
 // InitializeLifetimeService() to return null so the object never expires. All methods must be thread safe
@@ -79,7 +79,8 @@
 //  SetSessionUser(key, user) -> false for an unknown key; else stores it and returns true.
 //  SetSessionInfo(key, name, value) -> rc; changes one value of a connected session after Connect:
 //       name "owner", "application", "userLocation" (e.g. "closed"), "luName" store the text;
-//       "printFilesReady", "xferSendReady", "xferReceiveReady", "xferInfoAvailable" with "false" clear
+//       "printFilesReady", "xferSendReady", "xferReceiveReady", "xferInfoAvailable", "macroRequestReady"
+//       with "false" clear
 //       that flag (until the next print job / transfer event sets it again).
 //  GetSessionFolder(key) / SetSessionFolder(key, folder) -> a per-session folder text (null if unset).
 //  GetSessionPrintFolder(key) -> the session's print folder (created; files of finished print jobs go
@@ -108,6 +109,8 @@
 //  1. SetSessionInfo(key, name, value) added; print job names start with "FVP".
 //  2. Clarified: LogText takes a null key; GetPoolCounts of an unknown pool is all zeros; every call
 //     that takes a key treats a null or unknown key as unknown (no exception).
+//  3. EngineLink.Port reads FV_ENGINE_PORT before the registry, as the service's Settings do.
+//  4. SetSessionInfo(key, "macroRequestReady", "false") clears the macro request (012 consumes it so).
 using System;
 
 namespace FVTermLink

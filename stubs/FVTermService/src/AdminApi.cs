@@ -673,12 +673,8 @@ namespace FVTermService
 				return Error("Bad recording name " + name);
 			if (!File.Exists(p))
 				return new XElement("Recording", new XAttribute("name", name), new XElement("Lines"));
-			for (int i = 0; ; i++)
-				try {
-					return XElement.Load(p);
-				} catch (IOException) when (i < 5) {
-					Thread.Sleep(50);    // the session is writing it
-				}
+			lock (table.Lock)    // sessions write their recordings under this lock
+				return XElement.Load(p);
 		}
 
 		private XElement SetRecInfo(string name, string ts, string body)

@@ -276,6 +276,7 @@ namespace FVTermService
 				case "xferSendReady": if (off) s.xferSendReady = false; break;
 				case "xferReceiveReady": if (off) s.xferReceiveReady = false; break;
 				case "xferInfoAvailable": if (off) s.xferInfoCleared = true; break;
+				case "macroRequestReady": if (off) s.macroRequestReady = false; break;
 				default: return RC.RC_BADKEY;
 				}
 				return RC.OK;

@@ -26,6 +26,7 @@ namespace FVTermService
 		public SimHost host;
 		public Recorder recorder;
 		public List<string> stateHistory = new List<string>();
+		public object tableLock;        // SessionTable.Lock: pulsed on each host write
 
 		public bool printServerActive, printFilesReadyCleared;
 		public string printFolder, printJob;
@@ -70,6 +71,7 @@ namespace FVTermService
 			screen.locked = false;
 			if (recorder != null)
 				recorder.Screen(screen);
+			System.Threading.Monitor.PulseAll(tableLock);
 		}
 
 		public void StartHost(Settings settings)

@@ -81,6 +81,7 @@ namespace FVTermService
 				key = rnd.Next(0x10000000, int.MaxValue).ToString("X8");
 			while (byKey.ContainsKey(key));
 			session = new Session(slot, key, hostName);
+			session.tableLock = Lock;
 			session.pool = string.IsNullOrEmpty(pool) ? null : pool;
 			session.options = options;
 			session.luName = "LU" + slot.ToString("00");

@@ -99,7 +99,7 @@ namespace FVTermService
 			inputs.Clear();
 			scn.name = name;
 			scn.id = id;
-			scn.SetAttr(0, Screen3270.AutoSkip, 1);
+			scn.SetAttr(0, Screen3270.AutoSkip, 5);
 			scn.Put(Screen3270.Offset(1, 2), name);
 			scn.Put(Screen3270.Offset(1, 40 - title.Length / 2), title);
 			scn.Put(Screen3270.Offset(1, 70), DateTime.Now.ToString("HH:mm:ss"));

@@ -68,7 +68,8 @@ public static class Win32Funcs
             response = "The system cannot find the file specified: " + image;
         else
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + image + "\"");
+            // setsid: the service outlives the program that started it, as a Windows service does.
+            ProcessStartInfo psi = new ProcessStartInfo("setsid", "mono \"" + image + "\"");
             psi.UseShellExecute = false;
             psi.WorkingDirectory = Path.GetDirectoryName(image);
             Process.Start(psi).Dispose();
