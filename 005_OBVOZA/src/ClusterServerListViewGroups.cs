@@ -20,7 +20,8 @@ namespace OBVOZA
         protected abstract string groupElement { get; }
 
         /// <summary>
-        /// Their attributes shown after the server's status and address: attribute, column title.
+        /// Their attributes shown after the server's status and address: attribute, column title,
+        /// and "+" for a count the totals row adds up.
         /// </summary>
         protected abstract string[,] groupColumns { get; }
 
@@ -109,7 +110,7 @@ namespace OBVOZA
                 totals.SubItemDisplayNames.Add("");
                 totals.SubItemDisplayNames.Add("");
                 for (int i = 0; i < columns; i++)
-                    totals.SubItemDisplayNames.Add(columnTotals[i].ToString());
+                    totals.SubItemDisplayNames.Add(groupColumns[i, 2] == "+" ? columnTotals[i].ToString() : "");
                 ResultNodes.Add(totals);
             }
             finally

@@ -11,7 +11,7 @@ namespace OBVOZA
         protected override string groupElement { get { return "Pool"; } }
         protected override string[,] groupColumns
         {
-            get { return new string[,] { { "allocated", "Allocated" }, { "active", "Active" }, { "available", "Available" }, { "max", "Max" } }; }
+            get { return new string[,] { { "allocated", "Allocated", "+" }, { "active", "Active", "+" }, { "available", "Available", "+" }, { "max", "Max", "+" } }; }
         }
         protected override string totalsName { get { return "Totals for Cluster Pooled Sessions"; } }
 

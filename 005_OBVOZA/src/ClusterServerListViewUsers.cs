@@ -9,7 +9,7 @@ namespace OBVOZA
     {
         protected override string groupHeading { get { return "User"; } }
         protected override string groupElement { get { return "User"; } }
-        protected override string[,] groupColumns { get { return new string[,] { { "sessions", "Sessions" }, { "ids", "Session IDs" } }; } }
+        protected override string[,] groupColumns { get { return new string[,] { { "sessions", "Sessions", "+" }, { "ids", "Session IDs", "" } }; } }
         protected override string totalsName { get { return "Totals for Cluster Users"; } }
 
         protected override void OnInitialize(AsyncStatus status)

@@ -71,8 +71,10 @@ namespace OBVOZA
 
         private void FitScreen()
         {
-            if (pnlScreen.ClientSize.Width > 100)
-                sv.activeThumbSizeInfo = new FVTerminal.ThumbSizeInfo(sv.screenRows, sv.screenCols, pnlScreen.ClientSize.Width);
+            // As wide as the panel allows, unless its height is shorter (a cell is twice as high as wide)
+            int width = Math.Min(pnlScreen.ClientSize.Width, (pnlScreen.ClientSize.Height - 4) * sv.screenCols / (sv.screenRows * 2) + 4);
+            if (width > 100)
+                sv.activeThumbSizeInfo = new FVTerminal.ThumbSizeInfo(sv.screenRows, sv.screenCols, width);
         }
 
         /// <summary>
@@ -93,7 +95,8 @@ namespace OBVOZA
                 if (id != "")
                     cbSessions.Items.Add(id + "  " + OBVOZAObj.getElementValue(session, "Host") + "  " + OBVOZAObj.getElementValue(session, "LU"));
             }
-            cbSessions.Text = settings.MonitorStartName;
+            if (cbSessions.Items.Count > 0)
+                cbSessions.SelectedIndex = 0;
             foreach (string item in cbSessions.Items)
                 if (item.Split(' ')[0] == settings.MonitorStartName)
                     cbSessions.SelectedItem = item;

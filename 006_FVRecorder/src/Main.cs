@@ -70,7 +70,8 @@ namespace FVRecorder
 
             Panel pnlAuto = new Panel();
             pnlAuto.Dock = DockStyle.Right;
-            pnlAuto.Width = 250;
+            // sized before its anchored children are placed
+            pnlAuto.Size = new Size(250, ClientSize.Height - pnlTop.Height);
             Label lblAuto = NewLabel("Auto-Start Definitions");
             lblAuto.Location = new Point(6, 4);
             lbAutoStarts = new ListBox();

@@ -157,6 +157,13 @@ namespace FVRecorder
             ReflowControls();
         }
 
+        // Mono raises no resize when the form is first shown; the scroll steps need one.
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            ReflowControls();
+        }
+
         protected void ReflowControls()
         {
             if (this.rmh != null)

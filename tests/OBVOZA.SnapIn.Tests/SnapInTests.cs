@@ -102,14 +102,16 @@ namespace OBVOZA.SnapIn.Tests
             {
                 form.Show();
                 Assert.Equal(name, form.Controls["txtClusterName"].Text);
-                form.Controls["txtServer1IP"].Text = "localhost";
-                form.Controls["txtServer1Port"].Text = "8x2";
+                // This machine's name passes the service-control check.
+                form.Controls["txtServer1IP"].Text = Environment.MachineName;
+                form.Controls["txtServer2IP"].Text = "localhost";
+                form.Controls["txtServer2Port"].Text = "8x2";
                 ((Button)form.Controls["btnAdd"]).PerformClick();
             }
             Assert.Equal(new[] { "Problem with Port" }, captions);
-            // The row is left out and the cluster added without it, as coded.
+            // The bad row is left out and the cluster added without it, as coded.
             FVClusterNode added = root.Children.ToArray().OfType<FVClusterNode>().Single(n => n.clusterName == name);
-            Assert.Empty(new OBVOZAReg().clusters[name]);
+            Assert.Equal(new[] { Environment.MachineName }, new OBVOZAReg().clusters[name].Select(s => s.IPAddress));
             root.DeleteCluster(added, name);
             Assert.False(new OBVOZAReg().clusters.ContainsKey(name));
         }
@@ -223,14 +225,14 @@ namespace OBVOZA.SnapIn.Tests
             try
             {
                 recording.Text = before == "true" ? "false" : "true";
-                admin.DoOK();
+                admin.DoApply();
                 admin.DoDestroy();
                 Assert.Contains("<Recording>" + recording.Text + "</Recording>", ServiceFixture.Get("getconfig"));
             }
             finally
             {
                 recording.Text = before;
-                admin.DoOK();
+                admin.DoApply();
                 admin.DoDestroy();
             }
         }

@@ -96,9 +96,10 @@ namespace FVTaskBar.Tests
         {
             using (Tray tray = new Tray())
             {
+                int[] before = Processes("FVRecorder.exe");
                 Tray.Click(tray.Control, "privitecRecorder20ToolStripMenuItem");
-                Tray.WaitFor(() => Processes("FVRecorder.exe").Length > 0, "FVRecorder.exe to start");
-                foreach (int pid in Processes("FVRecorder.exe"))
+                Tray.WaitFor(() => Processes("FVRecorder.exe").Except(before).Any(), "FVRecorder.exe to start");
+                foreach (int pid in Processes("FVRecorder.exe").Except(before))
                     Process.GetProcessById(pid).Kill();
                 Tray.Click(tray.Control, "StudioToolStripMenuItem1");
                 Tray.WaitFor(() => tray.Boxes.Any(b => b.Contains("Privitec Viewer Studio.exe")), "Studio to be reported missing");
@@ -142,6 +143,7 @@ namespace FVTaskBar.Tests
                 Tray.Click(tray.Control, "displayThisIconAtStartupToolStripMenuItem");
                 Assert.Equal(2, Value(settings, "AutoTrayIcon"));
                 Assert.NotNull(Value(run, "SCControl"));
+                Tray.Click(tray.Sim, "displayAtStartupToolStripMenuItem");
             }
         }
 

@@ -102,8 +102,13 @@ namespace FVTaskBar.Tests
         public void Dispose()
         {
             boxCloser.Stop();
-            Sim.Dispose();
-            Control.Dispose();
+            // Mono's NotifyIcon(IContainer) does not join the container, so the forms' Dispose leaves the icons to
+            // the finalizer, which fails once the display connection is gone: dispose them here.
+            foreach (Form form in new Form[] { Sim, Control })
+            {
+                ((NotifyIcon)form.GetType().GetField("notifyIcon1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Dispose();
+                form.Dispose();
+            }
             Application.DoEvents();
         }
     }

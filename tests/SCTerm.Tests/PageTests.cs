@@ -23,22 +23,40 @@ namespace SCTerm.Tests
 				return r.ReadToEnd();
 		}
 
-		/// <summary>Runs change on out/web/web.config and gives it back afterwards (the app restarts on each change).</summary>
+		/// <summary>
+		/// Runs change (if any) on out/web/web.config, then test, and gives web.config back afterwards (the app
+		/// restarts on each change).
+		/// </summary>
 		public static void WithWebConfig(Action<XDocument> change, Action test)
 		{
 			string path = Path.Combine(WebRoot, "web.config");
 			string saved = File.ReadAllText(path);
 			try
 			{
-				XDocument doc = XDocument.Parse(saved);
-				change(doc);
-				doc.Save(path);
+				if (change != null)
+				{
+					XDocument doc = XDocument.Parse(saved);
+					change(doc);
+					doc.Save(path);
+				}
 				test();
 			}
 			finally
 			{
 				File.WriteAllText(path, saved);
 			}
+		}
+
+		/// <summary>GETs path until its answer contains text (the app picks up a web.config change after a few seconds).</summary>
+		public static string Eventually(string path, string text)
+		{
+			string answer = Send(path);
+			for (int i = 0; i < 60 && !answer.Contains(text); i++)
+			{
+				Thread.Sleep(500);
+				answer = Send(path);
+			}
+			return answer;
 		}
 
 		[Fact]
@@ -49,7 +67,7 @@ namespace SCTerm.Tests
 			Assert.Contains("parent.AddHost('default;Simulated host');", page);
 			Assert.Contains("{MACROS:false,MSOFFICE:false,FILEXFER:false,JSAPI:false,PRINTING:false,SERVEXT:false,MULTIPROT:false}", page);
 			WithWebConfig(doc => doc.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", "WindowTitle"), new XAttribute("value", "Test Title"))),
-				() => Assert.Contains("parent.winTitle='Test Title';", Send("Web/SCprofile.aspx?agent=test&touch=no&jsSupports=F")));
+				() => Assert.Contains("parent.winTitle='Test Title';", Eventually("Web/SCprofile.aspx?agent=test&touch=no&jsSupports=F", "winTitle")));
 		}
 
 		[Fact]

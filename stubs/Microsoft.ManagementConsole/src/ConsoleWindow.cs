@@ -607,7 +607,7 @@ namespace Microsoft.ManagementConsole
                 guard(delegate
                 {
                     foreach (PropertyPage page in pages)
-                        if (!page.DoOK())
+                        if (!page.DoApply())
                             return;
                     done = true;
                     Close();

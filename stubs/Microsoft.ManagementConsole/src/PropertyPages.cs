@@ -20,11 +20,6 @@ namespace Microsoft.ManagementConsole
             return true;
         }
 
-        protected virtual bool OnOK()
-        {
-            return OnApply();
-        }
-
         protected virtual void OnCancel()
         {
         }
@@ -35,7 +30,6 @@ namespace Microsoft.ManagementConsole
 
         internal void DoInitialize() { OnInitialize(); }
         internal bool DoApply() { return OnApply(); }
-        internal bool DoOK() { return OnOK(); }
         internal void DoCancel() { OnCancel(); }
         internal void DoDestroy() { OnDestroy(); }
     }

@@ -12,9 +12,7 @@ namespace Microsoft.ManagementConsole
     public enum MmcListViewOptions
     {
         None = 0,
-        ExcludeScopeNodes = 1,
-        SingleSelect = 2,
-        HideSelection = 4
+        ExcludeScopeNodes = 1
     }
 
     public enum MmcListViewMode
@@ -22,8 +20,7 @@ namespace Microsoft.ManagementConsole
         LargeIcon = 0,
         SmallIcon = 1,
         List = 2,
-        Report = 3,
-        Filtered = 4
+        Report = 3
     }
 
     public abstract class ViewDescription

@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Xml.Linq;
+using FVTermLink;
+using SCTerm.Tests;
+using Xunit;
+using static SCTerm.Tests.WebApp;
+
+namespace FVSessionFolder.Tests
+{
+	/// <summary>
+	/// root.fvsf (session folders) and the transfer form of the handler, called as the browser client calls them,
+	/// for a live session signed on to the simulated host. The user's folder is WebFoldersRoot (out/webfolders/) + user.
+	/// </summary>
+	[Collection("web app")]
+	public class SessionFolderTests
+	{
+		const int userIdOffset = 5 * 80 + 24;          // row 6, column 25 of the sign-on screen
+
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(90) };
+
+		/// <summary>Starts a session, signs on as user and gives the session key; the user's folder is emptied first.</summary>
+		static string SignOn(string user)
+		{
+			string folder = UserFolder(user);
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+			XElement r = Soap("TermStart", "hostName", "default");
+			r = Soap("TermEntry", "sessionKey", Value(r, "sessionKey"), "hostWriteCount", Value(r, "hostWriteCount"), "csrOffset", Value(r, "csrOffset"),
+				"sendKeys", "[enter]", "aidOnly", false, "fields", new[] { new Field(userIdOffset, 8, user) }, "keyCount", 1);
+			Assert.Contains("USER: " + user, Value(r, "updStream"));
+			return Value(r, "sessionKey");
+		}
+
+		static string UserFolder(string user)
+		{
+			return Path.Combine(Root, "out", "webfolders", user);
+		}
+
+		static string Upload(string path, string name, string text, string type = null)
+		{
+			var form = new MultipartFormDataContent();
+			form.Add(new StringContent("upload"), "sf_action");
+			if (type != null)
+				form.Add(new StringContent(type), "sf_type");
+			form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(text)), "uplFile", name);
+			return client.PostAsync(BaseUrl + path, form).Result.Content.ReadAsStringAsync().Result;
+		}
+
+		static string Delete(string path)
+		{
+			return client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, BaseUrl + path)).Result.Content.ReadAsStringAsync().Result;
+		}
+
+		[Fact]
+		public void BrowseUploadDownloadCreateAndDelete()
+		{
+			string root = "root.fvsf/" + SignOn("FOLDERS") + "/";
+			Assert.Equal("{\"status\":\"ok\"}", Post(root + "0/", null, "sf_action", "createFolder", "newFolderName", "docs"));
+			Assert.Contains("File note.txt Uploaded successfully", Upload(root + "0/docs", "note.txt", "hello folder"));
+
+			string list = Send(root);
+			Assert.StartsWith("[{\"folderID\":0, \"folderTitle\":\"Web Folder for FOLDERS\",\"access\":\"RUCD\",\"children\":[{\"name\":\"docs\",\"type\":\"folder\"", list);
+			Assert.Contains("\"children\":[{\"name\":\"note.txt\",\"type\":\"file\",\"size\":12,", Send(root + "0/docs"));
+			Assert.Equal("hello folder", Send(root + "0/docs/note.txt"));
+
+			Assert.StartsWith("DELETED: ", Delete(root + "0/docs/note.txt"));
+			Assert.False(File.Exists(Path.Combine(UserFolder("FOLDERS"), "docs", "note.txt")));
+		}
+
+		[Fact]
+		public void ReservedFolderGrantsOnlyWhatTheMapSays()
+		{
+			// FVFolderMapping's default map makes "system" read-only ("R").
+			string root = "root.fvsf/" + SignOn("RIGHTS") + "/";
+			Post(root + "0/", null, "sf_action", "createFolder", "newFolderName", "system");
+			File.WriteAllText(Path.Combine(UserFolder("RIGHTS"), "system", "terms.txt"), "read only");
+
+			Assert.Equal("read only", Send(root + "0/system/terms.txt"));
+			Assert.Contains("Sorry you do not have upload rights to the folder system", Upload(root + "0/system", "new.txt", "x"));
+			Assert.Contains("You are not allowed to create folders in the folder system", Post(root + "0/system", null, "sf_action", "createFolder", "newFolderName", "sub"));
+			Assert.EndsWith("cannot be deleted as it you are not authorized to delete from system.", Delete(root + "0/system/terms.txt"));
+			Assert.Equal(new[] { "terms.txt" }, Array.ConvertAll(Directory.GetFileSystemEntries(Path.Combine(UserFolder("RIGHTS"), "system")), Path.GetFileName));
+		}
+
+		[Fact]
+		public void PathOutsideTheFolderIsRefused()
+		{
+			string root = "root.fvsf/" + SignOn("OUTSIDE") + "/";
+			File.WriteAllText(Path.Combine(Root, "out", "webfolders", "secret.txt"), "not yours");
+			HttpStatusCode status;
+			string answer = Send(root + "0/..%5Csecret.txt", out status);
+			Assert.NotEqual(HttpStatusCode.OK, status);
+			Assert.DoesNotContain("not yours", answer);
+		}
+
+		[Fact]
+		public void TransferUploadReachesTheSessionAndDownloadIsRemoved()
+		{
+			string key = SignOn("XFER");
+			string xfers = EngineLink.Engine.GetServerInfo().xferRootFolder;
+
+			Assert.Contains("File up.txt Uploaded successfully", Upload("xfer.fvsf/" + key + "/", "up.txt", "to host", "FILE"));
+			Assert.Equal("to host", File.ReadAllText(Path.Combine(xfers, "xfersTo", "Sess" + key + "_up.txt")));
+
+			string from = Path.Combine(xfers, "xfersFrom", "Sess" + key + "_down.txt");
+			File.WriteAllText(from, "from host");
+			Assert.Equal("from host", Send("xfer.fvsf/" + key + "/Sess" + key + "_down.txt"));
+			Assert.False(File.Exists(from));
+		}
+	}
+}
