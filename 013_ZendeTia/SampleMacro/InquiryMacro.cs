@@ -1,11 +1,12 @@
 using System;
+using FVPrinting;
 using ZendeTia;
 
 namespace SampleMacros
 {
     /// <summary>
-    /// Example server macro: from the main menu it opens the inquiry screen, types a text, sends it and
-    /// reads the host's answer back into the status line.
+    /// Example server macro: from the main menu it opens the inquiry screen, types a text, sends it, reads
+    /// the host's answer back into the status line and prints it (a print file of the session).
     /// </summary>
     public class InquiryMacro : ReflectionServerMacro
     {
@@ -28,7 +29,12 @@ namespace SampleMacros
             FVSession.TransmitANSI("Server macro");
             FVSession.TransmitTerminalKey(rcIbmEnterKey);
             FVSession.WaitForDisplayString("REVERSED:", "10", 12, 10);
-            FVSession.StatusBarText = oScreen.getTextFull(12, 10, 40).Trim();
+            string answer = oScreen.getTextFull(12, 10, 40).Trim();
+            FVSession.StatusBarText = answer;
+            FVPrintDoc doc = new FVPrintDoc(this);
+            doc.StartPrinting();
+            doc.WriteLine(answer);
+            doc.EndPrinting();
             return MacroRunResult.ok;
         }
     }

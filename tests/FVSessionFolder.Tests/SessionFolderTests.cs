@@ -3,9 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using System.Xml.Linq;
 using FVTermLink;
-using SCTerm.Tests;
 using Xunit;
 using static SCTerm.Tests.WebApp;
 
@@ -18,21 +16,24 @@ namespace FVSessionFolder.Tests
 	[Collection("web app")]
 	public class SessionFolderTests
 	{
-		const int userIdOffset = 5 * 80 + 24;          // row 6, column 25 of the sign-on screen
-
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(90) };
 
-		/// <summary>Starts a session, signs on as user and gives the session key; the user's folder is emptied first.</summary>
+		/// <summary>
+		/// Starts a session on the engine the web app uses, signs on as user (typed into the sign-on screen) and gives
+		/// the session key; the user's folder is emptied first.
+		/// </summary>
 		static string SignOn(string user)
 		{
 			string folder = UserFolder(user);
 			if (Directory.Exists(folder))
 				Directory.Delete(folder, true);
-			XElement r = Soap("TermStart", "hostName", "default");
-			r = Soap("TermEntry", "sessionKey", Value(r, "sessionKey"), "hostWriteCount", Value(r, "hostWriteCount"), "csrOffset", Value(r, "csrOffset"),
-				"sendKeys", "[enter]", "aidOnly", false, "fields", new[] { new Field(userIdOffset, 8, user) }, "keyCount", 1);
-			Assert.Contains("USER: " + user, Value(r, "updStream"));
-			return Value(r, "sessionKey");
+			string key = EngineLink.Engine.Connect(new ConnectRequest { mode = "", hostName = "default" }).session.sessionKey;
+			EngineLink.Engine.Disconnect(key, "reserve");
+			Assert.Equal(0, EngineLink.Engine.PutKeys(key, user + "[enter]"));
+			EngineLink.Engine.WaitForUpdate(key, -1, 10000);
+			string host = null;
+			Assert.Equal(user, EngineLink.Engine.GetSessionUser(key, ref host));
+			return key;
 		}
 
 		static string UserFolder(string user)
@@ -90,23 +91,28 @@ namespace FVSessionFolder.Tests
 		public void PathOutsideTheFolderIsRefused()
 		{
 			string root = "root.fvsf/" + SignOn("OUTSIDE") + "/";
-			File.WriteAllText(Path.Combine(Root, "out", "webfolders", "secret.txt"), "not yours");
-			HttpStatusCode status;
-			string answer = Send(root + "0/..%5Csecret.txt", out status);
-			Assert.NotEqual(HttpStatusCode.OK, status);
-			Assert.DoesNotContain("not yours", answer);
+			Assert.StartsWith("[{\"folderID\":0", Send(root));          // the user's folder now exists
+			File.WriteAllText(Path.Combine(UserFolder("OUTSIDE"), "..", "secret.txt"), "not yours");
+			HttpResponseMessage answer = client.GetAsync(BaseUrl + root + "0/..%5Csecret.txt").Result;
+			Assert.NotEqual(HttpStatusCode.OK, answer.StatusCode);
+			Assert.DoesNotContain("not yours", answer.Content.ReadAsStringAsync().Result);
 		}
 
 		[Fact]
-		public void TransferUploadReachesTheSessionAndDownloadIsRemoved()
+		public void TransferUploadReachesTheSessionsTransferFolder()
 		{
-			string key = SignOn("XFER");
-			string xfers = EngineLink.Engine.GetServerInfo().xferRootFolder;
-
+			string key = SignOn("XFERUP");
+			string xfersTo = Path.Combine(EngineLink.Engine.GetServerInfo().xferRootFolder, "xfersTo");
 			Assert.Contains("File up.txt Uploaded successfully", Upload("xfer.fvsf/" + key + "/", "up.txt", "to host", "FILE"));
-			Assert.Equal("to host", File.ReadAllText(Path.Combine(xfers, "xfersTo", "Sess" + key + "_up.txt")));
+			Assert.Equal("to host", File.ReadAllText(Path.Combine(xfersTo, "Sess" + key + "_up.txt")));
+			Assert.True(EngineLink.Engine.GetSession(key).xferSendReady);
+		}
 
-			string from = Path.Combine(xfers, "xfersFrom", "Sess" + key + "_down.txt");
+		[Fact]
+		public void TransferDownloadIsRemovedFromTheFromFolder()
+		{
+			string key = SignOn("XFERDOWN");
+			string from = Path.Combine(EngineLink.Engine.GetServerInfo().xferRootFolder, "xfersFrom", "Sess" + key + "_down.txt");
 			File.WriteAllText(from, "from host");
 			Assert.Equal("from host", Send("xfer.fvsf/" + key + "/Sess" + key + "_down.txt"));
 			Assert.False(File.Exists(from));

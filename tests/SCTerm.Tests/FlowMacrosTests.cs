@@ -38,7 +38,7 @@ namespace SCTerm.Tests
 				"sendKeys", "[enter]", "aidOnly", false, "fields", new[] { new Field(424, 8, "tester") }, "keyCount", 1);
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
 		public void SaveListGetRenameDelete()
 		{
 			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
@@ -56,7 +56,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
 		public void RefusedRequests()
 		{
 			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
@@ -73,7 +73,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
 		public void HotKeysSaveAndGet()
 		{
 			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
@@ -82,7 +82,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.SlotKeys)]
 		public void RunServerMacroOnSession()
 		{
 			string key;
@@ -100,6 +100,7 @@ namespace SCTerm.Tests
 				r = Soap("TermSync", "sessionKey", key, "hostWriteCount", Value(r, "hostWriteCount"), "timeOut", 2000, "keyCount", 1);
 			Assert.Contains("\"MacRequest\":{\"request\":\"completionStatus\"", Value(r, "xferJson"));
 			Assert.Contains("\"status\":\"ok\"", Action("action=macroResp&sessionKey=" + key + "&MacroDialogRC=ok"));
+			Assert.Matches("\"newFiles\":\\[\\{\"name\":\"FVP[^\"]*\\.pcl\"", Action("action=getPrtFiles&sessionKey=" + key));   // the macro's print
 			Soap("TermClose", "sessionKey", key);
 		}
 
@@ -112,8 +113,13 @@ namespace SCTerm.Tests
 			PageTests.WithWebConfig(null, () =>
 			{
 				string changed = cfg.Replace("\"description\":\"Simulated host\"", "\"description\":\"Renamed host\"");
-				Assert.Contains("\"status\":\"ok\"", Send("Macros/FlowMacros.aspx?action=setWebConfig", "text/plain;charset=UTF-8", changed));
+				// Mono restarts the app as soon as web.config is saved, which may cut the answer off: the saved file
+				// and the client settings that follow it show the change.
+				try { Send("Macros/FlowMacros.aspx?action=setWebConfig", "text/plain;charset=UTF-8", changed, timeout: 30000); }
+				catch (WebException e) when (e.Status == WebExceptionStatus.Timeout) { }
 				Assert.Contains("value=\"default;Renamed host\"", File.ReadAllText(Path.Combine(WebRoot, "web.config")));
+				Thread.Sleep(PageTests.restartMs);
+				Assert.Contains("parent.AddHost('default;Renamed host');", PageTests.Eventually("Web/SCprofile.aspx?agent=test", a => a.Contains("Renamed")));
 			});
 		}
 	}

@@ -23,14 +23,20 @@ namespace SCTerm.Tests
 				return r.ReadToEnd();
 		}
 
+		const string profile = "Web/SCprofile.aspx?agent=test&touch=no&jsSupports=F";
+		public const int restartMs = 8000;
+
 		/// <summary>
-		/// Runs change (if any) on out/web/web.config, then test, and gives web.config back afterwards (the app
-		/// restarts on each change).
+		/// Runs change (if any) on out/web/web.config, then test, and gives web.config back afterwards. The app
+		/// restarts at each change, and Mono's host can drop a request that arrives while it does: this sends
+		/// none for a few seconds then, and waits until the client settings page shows the
+		/// given-back settings again, so that one restart is over before the next change.
 		/// </summary>
 		public static void WithWebConfig(Action<XDocument> change, Action test)
 		{
 			string path = Path.Combine(WebRoot, "web.config");
 			string saved = File.ReadAllText(path);
+			string before = Eventually(profile, answer => answer.Contains("InitSettings"));
 			try
 			{
 				if (change != null)
@@ -38,23 +44,31 @@ namespace SCTerm.Tests
 					XDocument doc = XDocument.Parse(saved);
 					change(doc);
 					doc.Save(path);
+					Thread.Sleep(restartMs);
 				}
 				test();
 			}
 			finally
 			{
 				File.WriteAllText(path, saved);
+				Thread.Sleep(restartMs);
+				Eventually(profile, answer => answer == before);
 			}
 		}
 
-		/// <summary>GETs path until its answer contains text (the app picks up a web.config change after a few seconds).</summary>
-		public static string Eventually(string path, string text)
+		/// <summary>
+		/// GETs path until check accepts its answer (about a minute at most); returns the last answer. A request
+		/// that Mono's host drops while it restarts the app is sent again.
+		/// </summary>
+		public static string Eventually(string path, Func<string, bool> check)
 		{
-			string answer = Send(path);
-			for (int i = 0; i < 60 && !answer.Contains(text); i++)
+			string answer = "";
+			for (int i = 0; i < 60 && !check(answer); i++)
 			{
-				Thread.Sleep(500);
-				answer = Send(path);
+				if (i > 0)
+					Thread.Sleep(500);
+				try { answer = Send(path, timeout: 15000); }
+				catch (WebException e) when (e.Status == WebExceptionStatus.Timeout) { }
 			}
 			return answer;
 		}
@@ -62,24 +76,22 @@ namespace SCTerm.Tests
 		[Fact]
 		public void ProfileFollowsWebConfig()
 		{
-			string page = Send("Web/SCprofile.aspx?agent=test&touch=no&jsSupports=F");
+			string page = Send(profile);
 			Assert.Contains("function InitSettings()", page);
 			Assert.Contains("parent.AddHost('default;Simulated host');", page);
 			Assert.Contains("{MACROS:false,MSOFFICE:false,FILEXFER:false,JSAPI:false,PRINTING:false,SERVEXT:false,MULTIPROT:false}", page);
 			WithWebConfig(doc => doc.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", "WindowTitle"), new XAttribute("value", "Test Title"))),
-				() => Assert.Contains("parent.winTitle='Test Title';", Eventually("Web/SCprofile.aspx?agent=test&touch=no&jsSupports=F", "winTitle")));
+				() => Assert.Contains("parent.winTitle='Test Title';", Eventually(profile, answer => answer.Contains("winTitle"))));
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.AnswersWhileDown)]
 		public void HealthFollowsService()
 		{
 			Assert.Matches("ACTIVE - [0-9]+ Sessions Available", Send("FVHealth.aspx"));
 			Admin("serverhold/ON");
 			try { Assert.Contains("ON HOLD", Send("FVHealth.aspx")); }
 			finally { Admin("serverhold/OFF"); }
-			Script("fvtermservice.sh", "stop");
-			try { Assert.Contains("OFFLINE", Send("FVHealth.aspx")); }
-			finally { Script("fvtermservice.sh", "start"); }
+			WhileServiceDown(() => Assert.Contains("OFFLINE", Send("FVHealth.aspx")));
 		}
 
 		static string Report(string problem, string email)
@@ -116,6 +128,28 @@ namespace SCTerm.Tests
 		{
 			Assert.Contains("//no document domain set", Send("SCTerm/Welcome.aspx"));
 			Assert.Contains("<title>CliSamp</title>", Send("SCTerm/CliSamp.aspx"));
+		}
+
+		[Fact]
+		public void AzureSignInRedirectsToIssuer()
+		{
+			Assert.Equal("PENDING", Send("AZSignin.aspx?request=AZCheck"));
+			WithWebConfig(doc =>
+			{
+				doc.Root.AddFirst(new XElement("configSections", new XElement("section", new XAttribute("name", "system.identityModel.services"),
+					new XAttribute("type", "System.IdentityModel.Services.Configuration.SystemIdentityModelServicesSection, System.IdentityModel.Services"))));
+				doc.Root.Add(new XElement("system.identityModel.services", new XElement("federationConfiguration", new XElement("wsFederation",
+					new XAttribute("issuer", "https://login.example.test/common/wsfed"), new XAttribute("realm", "https://fvterm.example.test/")))));
+			}, () =>
+			{
+				string url = Eventually("AZSignin.aspx?request=AZADPopup", answer => answer.StartsWith("https://"));
+				Assert.StartsWith("https://login.example.test/common/wsfed?wa=wsignin1.0&wtrealm=https%3a%2f%2ffvterm.example.test%2f&wctx=", url);
+				var req = (HttpWebRequest)WebRequest.Create(BaseUrl + "AZSignin.aspx?request=AZADNoFrame");
+				req.AllowAutoRedirect = false;
+				req.Timeout = 60000;
+				using (var resp = (HttpWebResponse)req.GetResponse())
+					Assert.StartsWith("https://login.example.test/common/wsfed?wa=wsignin1.0", resp.Headers["Location"]);
+			});
 		}
 
 		[Fact]

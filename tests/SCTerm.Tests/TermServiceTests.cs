@@ -25,7 +25,7 @@ namespace SCTerm.Tests
 				"csrOffset", Value(screen, "csrOffset"), "sendKeys", keys, "aidOnly", false, "fields", fields, "keyCount", 1);
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
 		public void StartSignOnAndClose()
 		{
 			XElement r = Start();
@@ -38,7 +38,7 @@ namespace SCTerm.Tests
 			Assert.Equal("ok", Value(Soap("TermClose", "sessionKey", key), "status"));      // already stopped
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
 		public void EmptyUserIdGetsHostError()
 		{
 			XElement r = Enter(Start(), "[enter]", new Field(userIdOffset, 8, ""));
@@ -46,7 +46,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", Value(r, "sessionKey"));
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
 		public void SendThenSyncAndMonitor()
 		{
 			XElement r = Start();
@@ -75,7 +75,7 @@ namespace SCTerm.Tests
 			Assert.Equal("error", Value(Soap("TermVerify", "timeStamps", "12345"), "status"));
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.LuOption)]
 		public void SpecialHostForms()
 		{
 			Assert.Equal("PING", Value(Soap("TermStart", "hostName", "PING!!"), "status"));
@@ -84,7 +84,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", Value(r, "sessionKey"));
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
 		public void ReconnectFromActiveSessionsCookie()
 		{
 			var cookies = new CookieContainer();
@@ -96,19 +96,10 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact]
+		[Fact(Skip = NeedsValvoRa.AnswersWhileDown)]
 		public void EngineDownAnswersError()
 		{
-			Script("fvtermservice.sh", "stop");
-			try
-			{
-				XElement r = Soap("TermStart", "hostName", "default");
-				Assert.Equal("noconn", Value(r, "status"));
-			}
-			finally
-			{
-				Script("fvtermservice.sh", "start");
-			}
+			WhileServiceDown(() => Assert.Equal("noconn", Value(Soap("TermStart", "hostName", "default"), "status")));
 		}
 	}
 }

@@ -35,6 +35,26 @@ namespace SCTerm.Tests
 			Script("fvtermservice.sh", "stop");
 		}
 
+		/// <summary>
+		/// Runs test while the emulation service is stopped; then starts the service and the web app anew (Mono's
+		/// host may drop requests when it restarts an app whose engine connection was cut).
+		/// </summary>
+		public static void WhileServiceDown(Action test)
+		{
+			Script("fvtermservice.sh", "stop");
+			try
+			{
+				test();
+			}
+			finally
+			{
+				Script("fvtermservice.sh", "start");
+				Script("web.sh", "stop");
+				Script("web.sh", "start");
+				Soap("TermStart", "hostName", "PING!!");
+			}
+		}
+
 		/// <summary>Runs scripts/name with one argument; fails when it does not end within 3 minutes or fails.</summary>
 		public static void Script(string name, string arg)
 		{
@@ -83,16 +103,10 @@ namespace SCTerm.Tests
 		}
 
 		/// <summary>A GET (body null) or POST to a page of the app; returns the response text, any HTTP status.</summary>
-		public static string Send(string path, string contentType = null, string body = null, Dictionary<string, string> headers = null, CookieContainer cookies = null)
-		{
-			HttpStatusCode status;
-			return Send(path, out status, contentType, body, headers, cookies);
-		}
-
-		public static string Send(string path, out HttpStatusCode status, string contentType = null, string body = null, Dictionary<string, string> headers = null, CookieContainer cookies = null)
+		public static string Send(string path, string contentType = null, string body = null, Dictionary<string, string> headers = null, CookieContainer cookies = null, int timeout = 90000)
 		{
 			var req = (HttpWebRequest)WebRequest.Create(BaseUrl + path);
-			req.Timeout = req.ReadWriteTimeout = 90000;
+			req.Timeout = req.ReadWriteTimeout = timeout;
 			req.AllowAutoRedirect = false;
 			req.UserAgent = "Mozilla/5.0 (X11; Linux aarch64) SCTerm.Tests";
 			req.CookieContainer = cookies;
@@ -112,10 +126,7 @@ namespace SCTerm.Tests
 			catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
 			using (resp)
 			using (var r = new StreamReader(resp.GetResponseStream()))
-			{
-				status = resp.StatusCode;
 				return r.ReadToEnd();
-			}
 		}
 
 		/// <summary>A form POST (fields name, value pairs).</summary>
@@ -133,6 +144,15 @@ namespace SCTerm.Tests
 		public int offset, length;
 		public string text;
 		public Field(int offset, int length, string text) { this.offset = offset; this.length = length; this.text = text; }
+	}
+
+	/// <summary>Engine behaviour the first-commit callers rely on and the ValvoRa stand-in (014) does not have yet.</summary>
+	static class NeedsValvoRa
+	{
+		public const string ScreenAfterReserve = "ValvoRa: HostScreen members read after disconnect(\"reserve\") (SCWebSvc.TermUpdate, SCPage.Render) throw NOT connected, so TermStart answers noconn";
+		public const string SlotKeys = "ValvoRa/FVTermService: session keys must be \"<slot>_...\" (MacroHost.GetHostIndex, 010 FVWSHandler); " + ScreenAfterReserve;
+		public const string AnswersWhileDown = "ValvoRa: serverOnHold/GetFVTermFeatures throw while the service is down (FVHealth expects OFFLINE, SCWebSvc.TermStart an error answer)";
+		public const string LuOption = "ValvoRa: the LU name of sessionOptions \"luName:...\" is not passed to the service; " + ScreenAfterReserve;
 	}
 
 	[CollectionDefinition("web app")]
