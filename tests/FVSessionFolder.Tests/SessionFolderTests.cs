@@ -104,7 +104,7 @@ namespace FVSessionFolder.Tests
 			string key = SignOn("XFERUP");
 			string xfersTo = Path.Combine(EngineLink.Engine.GetServerInfo().xferRootFolder, "xfersTo");
 			Assert.Contains("File up.txt Uploaded successfully", Upload("xfer.fvsf/" + key + "/", "up.txt", "to host", "FILE"));
-			Assert.Equal("to host", File.ReadAllText(Path.Combine(xfersTo, "Sess" + key + "_up.txt")));
+			Assert.Equal("to host", File.ReadAllText(Path.Combine(xfersTo, "Sess" + key.Split('_')[0] + "_up.txt")));
 			Assert.True(EngineLink.Engine.GetSession(key).xferSendReady);
 		}
 

@@ -38,7 +38,7 @@ namespace SCTerm.Tests
 				"sendKeys", "[enter]", "aidOnly", false, "fields", new[] { new Field(424, 8, "tester") }, "keyCount", 1);
 		}
 
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void SaveListGetRenameDelete()
 		{
 			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
@@ -56,7 +56,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void RefusedRequests()
 		{
 			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
@@ -73,7 +73,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void HotKeysSaveAndGet()
 		{
 			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
@@ -82,7 +82,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact(Skip = NeedsValvoRa.SlotKeys)]
+		[Fact]
 		public void RunServerMacroOnSession()
 		{
 			string key;
@@ -100,7 +100,7 @@ namespace SCTerm.Tests
 				r = Soap("TermSync", "sessionKey", key, "hostWriteCount", Value(r, "hostWriteCount"), "timeOut", 2000, "keyCount", 1);
 			Assert.Contains("\"MacRequest\":{\"request\":\"completionStatus\"", Value(r, "xferJson"));
 			Assert.Contains("\"status\":\"ok\"", Action("action=macroResp&sessionKey=" + key + "&MacroDialogRC=ok"));
-			Assert.Matches("\"newFiles\":\\[\\{\"name\":\"FVP[^\"]*\\.pcl\"", Action("action=getPrtFiles&sessionKey=" + key));   // the macro's print
+			Assert.Matches("\"newFiles\":\\[\\{\"name\":\"FVP[^\"]*\\.fvp\"", Action("action=getPrtFiles&sessionKey=" + key));   // the macro's print
 			Soap("TermClose", "sessionKey", key);
 		}
 

@@ -84,7 +84,7 @@ namespace SCTerm.Tests
 				() => Assert.Contains("parent.winTitle='Test Title';", Eventually(profile, answer => answer.Contains("winTitle"))));
 		}
 
-		[Fact(Skip = NeedsValvoRa.AnswersWhileDown)]
+		[Fact]
 		public void HealthFollowsService()
 		{
 			Assert.Matches("ACTIVE - [0-9]+ Sessions Available", Send("FVHealth.aspx"));

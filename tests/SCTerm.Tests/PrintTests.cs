@@ -9,7 +9,7 @@ namespace SCTerm.Tests
 	[Collection("web app")]
 	public class PrintTests
 	{
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void PrintFileDownloadsOnceRenamed()
 		{
 			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");

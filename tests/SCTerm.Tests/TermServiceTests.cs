@@ -25,7 +25,7 @@ namespace SCTerm.Tests
 				"csrOffset", Value(screen, "csrOffset"), "sendKeys", keys, "aidOnly", false, "fields", fields, "keyCount", 1);
 		}
 
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void StartSignOnAndClose()
 		{
 			XElement r = Start();
@@ -38,7 +38,7 @@ namespace SCTerm.Tests
 			Assert.Equal("ok", Value(Soap("TermClose", "sessionKey", key), "status"));      // already stopped
 		}
 
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void EmptyUserIdGetsHostError()
 		{
 			XElement r = Enter(Start(), "[enter]", new Field(userIdOffset, 8, ""));
@@ -46,7 +46,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", Value(r, "sessionKey"));
 		}
 
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void SendThenSyncAndMonitor()
 		{
 			XElement r = Start();
@@ -75,7 +75,7 @@ namespace SCTerm.Tests
 			Assert.Equal("error", Value(Soap("TermVerify", "timeStamps", "12345"), "status"));
 		}
 
-		[Fact(Skip = NeedsValvoRa.LuOption)]
+		[Fact]
 		public void SpecialHostForms()
 		{
 			Assert.Equal("PING", Value(Soap("TermStart", "hostName", "PING!!"), "status"));
@@ -84,7 +84,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", Value(r, "sessionKey"));
 		}
 
-		[Fact(Skip = NeedsValvoRa.ScreenAfterReserve)]
+		[Fact]
 		public void ReconnectFromActiveSessionsCookie()
 		{
 			var cookies = new CookieContainer();
@@ -96,7 +96,7 @@ namespace SCTerm.Tests
 			Soap("TermClose", "sessionKey", key);
 		}
 
-		[Fact(Skip = NeedsValvoRa.AnswersWhileDown)]
+		[Fact]
 		public void EngineDownAnswersError()
 		{
 			WhileServiceDown(() => Assert.Equal("noconn", Value(Soap("TermStart", "hostName", "default"), "status")));

@@ -146,15 +146,6 @@ namespace SCTerm.Tests
 		public Field(int offset, int length, string text) { this.offset = offset; this.length = length; this.text = text; }
 	}
 
-	/// <summary>Engine behaviour the first-commit callers rely on and the ValvoRa stand-in (014) does not have yet.</summary>
-	static class NeedsValvoRa
-	{
-		public const string ScreenAfterReserve = "ValvoRa: HostScreen members read after disconnect(\"reserve\") (SCWebSvc.TermUpdate, SCPage.Render) throw NOT connected, so TermStart answers noconn";
-		public const string SlotKeys = "ValvoRa/FVTermService: session keys must be \"<slot>_...\" (MacroHost.GetHostIndex, 010 FVWSHandler); " + ScreenAfterReserve;
-		public const string AnswersWhileDown = "ValvoRa: serverOnHold/GetFVTermFeatures throw while the service is down (FVHealth expects OFFLINE, SCWebSvc.TermStart an error answer)";
-		public const string LuOption = "ValvoRa: the LU name of sessionOptions \"luName:...\" is not passed to the service; " + ScreenAfterReserve;
-	}
-
 	[CollectionDefinition("web app")]
 	public class WebAppCollection : ICollectionFixture<WebApp> { }
 }

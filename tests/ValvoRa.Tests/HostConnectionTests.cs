@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace ValvoRa.Tests
@@ -37,6 +38,28 @@ namespace ValvoRa.Tests
 		}
 
 		[Fact]
+		public void TransfersByKeyWithoutConnecting()
+		{
+			HostConnection conn = new HostConnection();
+			conn.connect();
+			conn.disconnect("reserve");
+			string name = "vr" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".txt";
+			File.WriteAllText(Path.Combine(HostConnection.GetXferRootFolder(), "xfersTo", name), "DATA SET TEXT");
+			HostConnection byKey = new HostConnection();      // as FlowMacros (xfer3270, endxfer) and 008 call them
+			byKey.sessionKey = conn.sessionKey;
+			try {
+				Assert.StartsWith("OK", byKey.send3270File(name, "TEST.VR", ""));
+				Assert.StartsWith("OK", byKey.receive3270File("TEST.VR", name, ""));
+				Assert.Equal("DATA SET TEXT", File.ReadAllText(Path.Combine(HostConnection.GetXferRootFolder(), "xfersFrom", name)));
+				Assert.StartsWith("OK", byKey.endFileXfer());
+				Assert.False(byKey.connected);
+			} finally {
+				conn.connect();
+				conn.disconnect("stop");
+			}
+		}
+
+		[Fact]
 		public void ConnectWithTheServiceDownEndsInSCException()
 		{
 			if (!service.Owned)
@@ -47,6 +70,11 @@ namespace ValvoRa.Tests
 				SCException e = Assert.Throws<SCException>(() => conn.connect());
 				Assert.Equal("Screen Integration Error during HostConnection.connect (terminal service not available)", e.Message);
 				Assert.False(conn.connected);
+				// the server-wide queries answer as FVHealth and SCWebSvc test for an engine that is not there
+				Assert.Equal(-1, conn.availableSessions);
+				Assert.Equal(0, HostConnection.allocatedSessions);
+				Assert.False(HostConnection.serverOnHold);
+				Assert.Equal((FVTermFeatures)0, HostConnection.GetFVTermFeatures());
 			} finally {
 				service.Start();
 			}

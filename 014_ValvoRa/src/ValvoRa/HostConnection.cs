@@ -144,6 +144,8 @@ namespace ValvoRa
 			MyHostName = si.hostName;
 			MyLUName = si.luName;
 			MySessionType = si.sessionType;
+			if (si.userLocation != null)
+				MySessionUserLocation = si.userLocation;
 			if (si.owner != null && req.mode != "monitor" && req.mode != "sendonly")
 				MyOwner = si.owner;
 			fNewSession = si.newSession;
@@ -243,9 +245,12 @@ namespace ValvoRa
 			set { MyApplication = value; SetInfo("application", value); }
 		}
 
+		/// <summary>
+		/// Where the session's user connects from, as the session holds it; "" when nobody set it.
+		/// </summary>
 		public string sessionUserLocation
 		{
-			get { return MySessionUserLocation; }
+			get { return MySessionUserLocation ?? ""; }
 			set { MySessionUserLocation = value; SetInfo("userLocation", value); }
 		}
 
@@ -305,17 +310,20 @@ namespace ValvoRa
 			get { return Info("hostIdleTime").hostIdleMs; }
 		}
 
+		/// <summary>
+		/// Free places in the session table; -1 while the service is not there.
+		/// </summary>
 		public int availableSessions
 		{
-			get { return Server("availableSessions").availableSessions; }
+			get { ServerInfo si = ServerOrNull(); return si == null ? -1 : si.availableSessions; }
 		}
 
 		/// <summary>
-		/// The licences for pooled sessions; the service holds none.
+		/// The licences for pooled sessions; the service holds none (and none while it is not there).
 		/// </summary>
 		public int sessionPooledLicenses
 		{
-			get { return Server("sessionPooledLicenses").pooledLicenses; }
+			get { ServerInfo si = ServerOrNull(); return si == null ? 0 : si.pooledLicenses; }
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -466,13 +474,14 @@ namespace ValvoRa
 			return xi;
 		}
 
+		// The transfer calls need only the session key: the callers (008, FlowMacros) set sessionKey
+		// and call them without connecting.
+
 		/// <summary>
 		/// Ends the transfer in progress and returns its last message.
 		/// </summary>
 		public string endFileXfer()
 		{
-			if (!fConnected)
-				NotConnected("endFileXfer");
 			try {
 				return Engine.EndFileXfer(MySessionKey);
 			} catch (Exception e) {
@@ -482,8 +491,6 @@ namespace ValvoRa
 
 		public string send3270File(string pcFile, string hostFile, string options)
 		{
-			if (!fConnected)
-				NotConnected("send3270File");
 			try {
 				return Engine.Send3270File(MySessionKey, hostFile, pcFile, options);
 			} catch (Exception e) {
@@ -493,8 +500,6 @@ namespace ValvoRa
 
 		public string receive3270File(string hostFile, string pcFile, string options)
 		{
-			if (!fConnected)
-				NotConnected("receive3270File");
 			try {
 				return Engine.Receive3270File(MySessionKey, hostFile, pcFile, options);
 			} catch (Exception e) {
@@ -505,8 +510,6 @@ namespace ValvoRa
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool xferSendFileReady(string fileName)
 		{
-			if (!fConnected)
-				NotConnected("xferSendFileReady");
 			try {
 				return Engine.XferSendFileReady(MySessionKey, fileName);
 			} catch (Exception e) {
@@ -561,23 +564,37 @@ namespace ValvoRa
 			}
 		}
 
+		/// <summary>
+		/// The service's values, or null while it cannot be reached: the server-wide queries then
+		/// answer as an engine that is not there (no sessions, not on hold, no features).
+		/// </summary>
+		private static ServerInfo ServerOrNull()
+		{
+			try {
+				return Engine.GetServerInfo();
+			} catch (Exception) {
+				return null;
+			}
+		}
+
 		public static int allocatedSessions
 		{
-			get { return Server("allocatedSessions").allocatedSessions; }
+			get { ServerInfo si = ServerOrNull(); return si == null ? 0 : si.allocatedSessions; }
 		}
 
 		public static bool serverOnHold
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Server("serverOnHold").onHold; }
+			get { ServerInfo si = ServerOrNull(); return si != null && si.onHold; }
 		}
 
 		/// <summary>
-		/// The features the service is licensed for; with no licence no bit is set.
+		/// The features the service is licensed for; with no licence (or no service) no bit is set.
 		/// </summary>
 		public static FVTermFeatures GetFVTermFeatures()
 		{
-			return (FVTermFeatures)Server("GetFVTermFeatures").features;
+			ServerInfo si = ServerOrNull();
+			return si == null ? (FVTermFeatures)0 : (FVTermFeatures)si.features;
 		}
 
 		public static string GetXferRootFolder()

@@ -18,6 +18,7 @@ namespace ValvoRa
 		private int defaultTimeout;
 		private string[] lastRows;
 		private List<string> scrolledLines;
+		private ScreenSnapshot lastSnap;
 
 		internal unsafe HostScreen(HostConnection owner)
 		{
@@ -30,12 +31,15 @@ namespace ValvoRa
 
 		/// <summary>
 		/// The session's screen as the service holds it now; the connection's current screen
-		/// definition follows it.
+		/// definition follows it. After the connection detaches, the screen last read stays readable.
 		/// </summary>
 		private unsafe ScreenSnapshot Snap(string when)
 		{
-			if (!pOwner.connected)
+			if (!pOwner.connected) {
+				if (lastSnap != null)
+					return lastSnap;
 				NotConnected(when);
+			}
 			ScreenSnapshot snap;
 			try {
 				snap = HostConnection.Engine.GetScreen(pOwner.sessionKey);
@@ -46,6 +50,7 @@ namespace ValvoRa
 				HLLExcept(when, RC.RC_NOSESSION);
 			ScreenRule rule = ScreenDefControl.Recognize(pOwner.appID, snap);
 			Module1.SetCurrentScn(pWHContext, rule == null ? null : rule.pScn);
+			lastSnap = snap;
 			return snap;
 		}
 

@@ -12,8 +12,9 @@
 // InitializeLifetimeService() to return null so the object never expires. All methods must be thread safe
 // (many connections call at once) and must never block longer than the waits described (no hangs).
 //
-// Sessions: a session table keyed by session key (a string the service makes up, unique, e.g. 8 hex
-// digits; a key given by the caller in Connect is a lookup key, never created). Table size =
+// Sessions: a session table keyed by session key (a string the service makes up, unique, of the form
+// "<slot>_<random>", e.g. "3_1A2B3C4D": the callers (012 MacroHost, 010, 008) take the one-based slot from
+// the part before '_'; a key given by the caller in Connect is a lookup key, never created). Table size =
 // allocatedSessions, a setting of the service. Each session has one 24x80 3270 screen played by the
 // simulated host. Session states (SessionInfo.state): "active" (a connection is attached),
 // "reserved" (detached but kept for its key, e.g. disconnect "reserve"), "available" (a pooled session
@@ -39,7 +40,8 @@
 //            a full table gives RC_TABLEFULL.
 //       "monitor": attach to an existing session (key required) as an observer; the state is not changed.
 //       "sendonly": attach to an existing session (key required) to send keys; state not changed.
-//       The session remembers req.owner, application, userLocation, luName (or "LU" + number if empty),
+//       The session remembers req.owner, application, userLocation, luName (else the "luName:" option of
+//       req.options, else "LU" + number),
 //       sessionType ("TN3270" if empty), licensedUser, options, sshUser; SessionInfo shows them.
 //  Disconnect(key, mode) -> rc. mode (lower case): "reserve" -> state "reserved" (kept for its key);
 //       "release" -> a pooled session becomes "available", an unpooled one "reserved"; "stop" -> the
@@ -88,7 +90,8 @@
 //  StartSessionPrint(key) -> path of a new print job file WITHOUT extension in the print folder, its
 //       name starting "FVP" (e.g. FVP0001; the caller writes "<path>.tmp"; 012 lists FVP*.* as new files); printServerActive becomes true; on failure a text starting "No".
 //  EndSessionPrint(key, type) -> rc; ends the job (type e.g. "PCL"), renames "<path>.tmp" to
-//       "<path>.<type lower>" if it exists, printFilesReady becomes true until the folder is empty.
+//       "<path>.fvp" if it exists (012's FVPrintHandler serves *.fvp; it marks served files "S..."),
+//       printFilesReady becomes true until the folder is empty.
 //  Send3270File(key, hostFile, pcFile, options) / Receive3270File(...) -> a result text ("OK ..." or the
 //       error). Send copies pcFile (under xferRootFolder/xfersTo if relative) to the simulated host's data
 //       set hostFile; Receive copies the host data set to pcFile (under xfersFrom if relative). The
@@ -111,6 +114,7 @@
 //     that takes a key treats a null or unknown key as unknown (no exception).
 //  3. EngineLink.Port reads FV_ENGINE_PORT before the registry, as the service's Settings do.
 //  4. SetSessionInfo(key, "macroRequestReady", "false") clears the macro request (012 consumes it so).
+//  5. Keys are "<slot>_<random>"; luName may come from the "luName:" option; print files end in ".fvp".
 using System;
 
 namespace FVTermLink

@@ -85,7 +85,8 @@ namespace FVTermService
 					if (req.owner != null) s.owner = req.owner;
 					if (req.application != null) s.application = req.application;
 					if (req.userLocation != null) s.userLocation = req.userLocation;
-					if (!string.IsNullOrEmpty(req.luName)) s.luName = req.luName;
+					string lu = !string.IsNullOrEmpty(req.luName) ? req.luName : Option(options, "luName");
+					if (!string.IsNullOrEmpty(lu)) s.luName = lu;
 					if (!string.IsNullOrEmpty(req.sessionType)) s.sessionType = req.sessionType;
 					if (req.licensedUser != null) s.licensedUser = req.licensedUser;
 					if (req.sshUser != null) s.sshUser = req.sshUser;
@@ -98,6 +99,17 @@ namespace FVTermService
 				r.session = s.Info();
 				return r;
 			}
+		}
+
+		/// <summary>The value of one "name:value" pair of the ';'-separated session options (null if absent).</summary>
+		private static string Option(string options, string name)
+		{
+			foreach (string pair in options.Split(';')) {
+				int colon = pair.IndexOf(':');
+				if (colon > 0 && string.Equals(pair.Substring(0, colon).Trim(), name, StringComparison.OrdinalIgnoreCase))
+					return pair.Substring(colon + 1).Trim();
+			}
+			return null;
 		}
 
 		public int Disconnect(string key, string mode)
@@ -338,8 +350,11 @@ namespace FVTermService
 				Session s = table.Find(key);
 				if (s == null)
 					return RC.RC_NOSESSION;
-				if (s.printJob != null && File.Exists(s.printJob + ".tmp"))
-					File.Move(s.printJob + ".tmp", s.printJob + "." + (type ?? "prn").ToLower());
+				// Finished print files are "<job>.fvp": the web app serves only *.fvp URLs (012 FVPrintHandler).
+				if (s.printJob != null && File.Exists(s.printJob + ".tmp")) {
+					File.Move(s.printJob + ".tmp", s.printJob + ".fvp");
+					Log.Write(key, "print", Path.GetFileName(s.printJob) + ".fvp ended (" + type + ")");
+				}
 				s.printJob = null;
 				s.printServerActive = false;
 				s.printFilesReadyCleared = false;

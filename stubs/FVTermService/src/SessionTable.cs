@@ -58,7 +58,8 @@ namespace FVTermService
 
 		/// <summary>
 		/// Starts a new session on the simulated host in a free slot (slot 0 = the first free one):
-		/// RC_ONHOLD while the server is on hold, RC_TABLEFULL when no slot is free.
+		/// RC_ONHOLD while the server is on hold, RC_TABLEFULL when no slot is free. Its key is
+		/// "&lt;slot&gt;_&lt;8 hex digits&gt;": the callers take the slot from the part before '_'.
 		/// </summary>
 		public int Start(int slot, string hostName, string pool, string options, out Session session)
 		{
@@ -78,7 +79,7 @@ namespace FVTermService
 			}
 			string key;
 			do
-				key = rnd.Next(0x10000000, int.MaxValue).ToString("X8");
+				key = slot + "_" + rnd.Next(0x10000000, int.MaxValue).ToString("X8");
 			while (byKey.ContainsKey(key));
 			session = new Session(slot, key, hostName);
 			session.tableLock = Lock;
