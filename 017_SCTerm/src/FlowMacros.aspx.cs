@@ -343,7 +343,7 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
         }
         config.AppSettings.Settings.Remove(cfgName);
         config.AppSettings.Settings.Add(cfgName, newSb.ToString());
-        config.Save(ConfigurationSaveMode.Minimal);
+        CfgHelper.SaveAppSettings(config);
         return true;
     }
 
@@ -364,7 +364,7 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
             }
             foreach (string cert in certs)
             {
-                byte[] encodedData = Encoding.ASCII.GetBytes(cert);
+                byte[] encodedData = Convert.FromBase64String(cert);
                 X509Certificate2 x509 = new X509Certificate2(encodedData);
                 if (sb.Length > 0) sb.Append(",");
                 sb.Append("\"" + x509.Thumbprint + "\"");
@@ -421,7 +421,7 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
         string cfgName = macroAuthorsPrefix + hostName;
         config.AppSettings.Settings.Remove(cfgName);
         config.AppSettings.Settings.Add(cfgName, authors.Replace('/', '\\'));
-        config.Save(ConfigurationSaveMode.Minimal);
+        CfgHelper.SaveAppSettings(config);
         macroAuthors[hostName] = authors;
         return "ok";
     }
@@ -655,7 +655,7 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
             string cfgName = macroPWPrefix + hostName;
             config.AppSettings.Settings.Remove(cfgName);
             config.AppSettings.Settings.Add(cfgName, enPW);
-            config.Save(ConfigurationSaveMode.Minimal);
+            CfgHelper.SaveAppSettings(config);
             macroPWs[hostName] = enPW;
             return "ok";
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Web;
@@ -101,6 +102,121 @@ namespace SCTerm.Tests
 			Assert.Contains("\"MacRequest\":{\"request\":\"completionStatus\"", Value(r, "xferJson"));
 			Assert.Contains("\"status\":\"ok\"", Action("action=macroResp&sessionKey=" + key + "&MacroDialogRC=ok"));
 			Assert.Matches("\"newFiles\":\\[\\{\"name\":\"FVP[^\"]*\\.fvp\"", Action("action=getPrtFiles&sessionKey=" + key));   // the macro's print
+			Soap("TermClose", "sessionKey", key);
+		}
+
+		[Fact]
+		public void AdminPasswordAuthorsAdminsAndLogonInfo()
+		{
+			// A host of its own, with Windows security on for it (its users are refused: Mono gives no Windows identity).
+			const string host = "AdminTest";
+			string path = Path.Combine(WebRoot, "web.config");
+			string key = Value(Soap("TermStart", "hostName", host), "sessionKey");
+			PageTests.WithWebConfig(doc => doc.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", "windowsSec_for_" + host), new XAttribute("value", "admins:dom\\alice"))), () =>
+			{
+				string q = "sessionKey=" + key + "&secToken=" + Token(key);
+				Assert.Equal("ResetPublicPW: hostName and active PW do not match", Action("action=resetpw&" + q + "&oldPW=wrong&newPW=x"));
+				Assert.Equal("ok", Action("action=resetpw&" + q + "&oldPW=" + startupPassword + "&newPW=" + Uri.EscapeDataString("n3w+pw")));
+				Assert.Contains("Admin Password invalid", Action("action=AdminLogon&sessionKey=" + key + "&adminPW=" + startupPassword));
+				q = "sessionKey=" + key + "&secToken=" + Token(key, "n3w+pw");
+				Assert.Equal("ok", Action("action=setauthorinfo&" + q + "&authors=" + Uri.EscapeDataString("dom/bob")));
+				Assert.Equal("{\"status\":\"ok\",\"Authors\":\"|dom/bob|\"}", Action("action=getauthorinfo&sessionKey=" + key));
+				Assert.Equal("{\"status\":\"ok\",\"Admins\":\"|dom/alice|\"}", Action("action=getadmininfo&sessionKey=" + key));
+				Assert.Equal("ok", Action("action=setadmininfo&" + q + "&admins=" + Uri.EscapeDataString("dom/alice|dom/carol")));
+				Assert.Equal("ok", Action("action=setlogoninfo&" + q, "findWhen", "@1,2='NO SUCH SCREEN'", "idAt", "@6,20,8", "OKWhen", "@1,2='MAIN MENU'", "BadWhen", "@1,2='NO SUCH SCREEN'"));
+				Assert.Equal("{\"status\":\"ok\",\"FindWhen\":\"@1,2='NO SUCH SCREEN';\",\"ReadAt\":\"@6,20,8\",\"OKWhen\":[\"@1,2='MAIN MENU';\"],\"BadWhen\":[\"@1,2='NO SUCH SCREEN';\"]}",
+					Action("action=getlogoninfo&sessionKey=" + key));
+				// saved into web.config, the rest of the file (e.g. the print handler) as it was
+				string cfg = File.ReadAllText(path);
+				Assert.Contains("<add key=\"macroAuthors_for_AdminTest\" value=\"|dom\\bob|\" />", cfg);
+				Assert.Contains("<add key=\"windowsSec_for_AdminTest\" value=\"admins:|dom\\alice|dom\\carol|;\" />", cfg);
+				Assert.Contains("<add key=\"userid_admintest_readat\" value=\"@6,20,8\" />", cfg);
+				Assert.Contains("path=\"*.fvp\"", cfg);
+			});
+			// Mono holds back the app's reload for 6 to 12 s after the app saved web.config itself: touch the given-back
+			// file until the app has restarted with it, so that the next test's changes are seen.
+			PageTests.Eventually("Macros/FlowMacros.aspx?action=getauthorinfo&sessionKey=" + key, a =>
+			{
+				if (a.Contains("\"Authors\":\"*\""))
+					return true;
+				File.SetLastWriteTimeUtc(path, DateTime.UtcNow);
+				return false;
+			});
+			PageTests.Eventually("Macros/FlowMacros.aspx?action=closeSession&closeKey=" + key, a => a.Contains("Closing open session"));
+		}
+
+		[Fact]
+		public void FieldListsJsonCsvXml()
+		{
+			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
+			string lists = Path.Combine(Root, "out", "ProgramData", "FlowMacros", "FieldLists");
+			Directory.CreateDirectory(Path.Combine(lists, "default"));
+			File.WriteAllText(Path.Combine(lists, "default", "T.json"), "{\"list\":[]}");       // the host's own lists first
+			File.WriteAllText(Path.Combine(lists, "T.csv"), "value,text\n\"A\", 'Alpha'\nB,Beta\n");
+			File.WriteAllText(Path.Combine(lists, "T.xml"), "<list><item value=\"x\">Ex</item></list>");
+			string q = "action=getFieldList&sessionKey=" + key + "&fname=";
+			Assert.Equal("{\"list\":[]}", Action(q + "T.json"));
+			Assert.Equal("{\"list\":[{\"value\":\"A\",\"text\":\"Alpha\"},{\"value\":\"B\",\"text\":\"Beta\"}]}", Action(q + "T.csv&hasHeaders=yes"));
+			Assert.Equal("{\"list\":[{\"value\":\"x\",\"text\":\"Ex\"}]}", Action(q + "T.xml"));
+			Assert.Equal("{\"status\":\"error\",\"message\":\"File none.csv not found in any Lists folder\"}", Action(q + "none.csv"));
+			Soap("TermClose", "sessionKey", key);
+		}
+
+		[Fact]
+		public void PlugInsTemplatesJSExtensionsAndFieldUpgrades()
+		{
+			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
+			string macros = Path.Combine(Root, "out", "ProgramData", "FlowMacros");
+			string[] files = { Path.Combine(WebRoot, "Macros", "PlugIns", "TPlugIn.js"), Path.Combine(WebRoot, "Macros", "PlugIns", "templates", "T", "TTemplate.html"),
+				Path.Combine(macros, "JSExt", "default", "TExt.js"), Path.Combine(macros, "default", "__Public", "FldDefs.json") };
+			foreach (string file in files)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllText(file, "{\"t\":1}");
+			}
+			Assert.Contains("{\"name\":\"TPlugIn\",", Action("action=getplugins"));
+			Assert.Contains("{\"name\":\"TTemplate.html\",", Action("action=gettemplates&folder=T"));
+			Assert.Contains("{\"name\":\"TExt\",", Action("action=getjsext&sessionKey=" + key));
+			Assert.Equal("{\"t\":1}", Action("action=getFldUpgs&sessionKey=" + key));
+			foreach (string file in files)
+				File.Delete(file);
+			Soap("TermClose", "sessionKey", key);
+		}
+
+		[Fact]
+		public void UserSessionsAndCloseSession()
+		{
+			// The web service keeps the browser's sessions in a cookie.
+			var cookies = new CookieContainer();
+			string[] keys = Enumerable.Range(0, 2).Select(i => XDocument.Parse(Post("SCTerm.asmx/TermStart", cookies, "hostName", "default"))
+				.Root.Elements().Single(e => e.Name.LocalName == "sessionKey").Value).ToArray();
+			Assert.Equal("{\"active\":2,\"server\":\"FVWEB1\",\"msg\":null,\"sessions\":[{\"hostName\":\"default\",\"cookieID\":1},{\"hostName\":\"default\",\"cookieID\":2}]}",
+				Send("Macros/FlowMacros.aspx?action=getUserSessions", cookies: cookies));
+			Assert.Contains("Closing open session...", Send("Macros/FlowMacros.aspx?action=closeSession&closeKey=" + keys[0], cookies: cookies));
+			Assert.StartsWith("{\"active\":1,", Send("Macros/FlowMacros.aspx?action=getUserSessions", cookies: cookies));
+			Soap("TermClose", "sessionKey", keys[1]);
+		}
+
+		[Fact]
+		public void CertificateThumbprintsFromManifest()
+		{
+			const string cert = "MIIBbjCCAROgAwIBAgIUZBlMSKY4X0OrdV/jlIqNr5X3MM8wCgYIKoZIzj0EAwIwDDEKMAgGA1UEAwwBdDAeFw0yNjEyMTMxNTQ2NDFaFw0zNjEyMTAxNTQ2NDFaMAwxCjAIBgNVBAMMAXQwWTATBgcqhkjOPQIBBggqhkjOPQMBBwNCAASyF5crw0nQn3GY0CfVex5CqcNX4HnJY53mwbi7FVsJwiteP4Cn8LRltviNW4Be4GqMlTj95D32aQdzJAtvVA8Oo1MwUTAdBgNVHQ4EFgQUtMPxXrNwJWbaR8R2fGcr+syLnUQwHwYDVR0jBBgwFoAUtMPxXrNwJWbaR8R2fGcr+syLnUQwDwYDVR0TAQH/BAUwAwEB/zAKBggqhkjOPQQDAgNJADBGAiEA884vZOMV993L7bJ6vMZaHwHqrsXmaLLm8EXq11YqcwgCIQCJ0fAxJzcG5mtsM0yNp569fBZlDhI99kiRL8JAwuGWfA==";
+			string manifest = Path.Combine(Path.GetTempPath(), "SCTerm.Tests.manifest.xml");
+			File.WriteAllText(manifest, "<OfficeApp><Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><X509Certificate>" + cert + "</X509Certificate></Signature></OfficeApp>");
+			Assert.Equal("{\"status\":\"ok\",\"thumbPrints\":[\"425B81EB4FD18342A898CD87B0BBE00FC5C41FC7\"]}",
+				Action("action=getx509thumbprints", "manifestURL", new Uri(manifest).AbsoluteUri));
+			File.Delete(manifest);
+		}
+
+		[Fact]
+		public void Receive3270FileAndEndTransfer()
+		{
+			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
+			File.WriteAllText(Path.Combine(Root, "out", "ProgramData", "Privitec", "Viewer", "FVTermService", "HostData", "SCTEST.DATA"), "from the host");
+			string q = "sessionKey=" + key + "&hostFName=SCTEST.DATA&pcFName=sctest.txt&opts=ASCII";
+			Assert.Equal("This method doesn't support anything but receive for 3270 transfers at this time.", Action("action=xfer3270&dir=send&" + q));
+			Assert.Equal("3270 IND$FILE Receive started...", Action("action=xfer3270&dir=receive&" + q));
+			Assert.Equal("OK 13 bytes received from SCTEST.DATA", Action("action=endxfer&sessionKey=" + key));
 			Soap("TermClose", "sessionKey", key);
 		}
 

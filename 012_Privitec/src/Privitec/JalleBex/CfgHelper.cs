@@ -14,7 +14,7 @@ using Privitec.JalleBex;
 namespace Privitec.JalleBex
 {
     [Serializable]
-    public class CfgHelper
+    public partial class CfgHelper
     {
         private static DateTime activeTimestamp = DateTime.MinValue;
         public static string clusterServerName = "";

@@ -131,7 +131,7 @@ namespace Privitec.JalleBex
                 if (!string.IsNullOrEmpty(BadWhen3))
                     nvps.Add(prefix + "badwhen3", BadWhen3);
                 stage = 12;
-                config.Save(ConfigurationSaveMode.Minimal);
+                CfgHelper.SaveAppSettings(config);
                 stage = 13;
                 // Set only after a successful save, so memory and the file change together. The
                 // validated instance is reused instead of being parsed again.
