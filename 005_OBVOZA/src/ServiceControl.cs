@@ -3,7 +3,7 @@ using System.ServiceProcess;
 
 namespace OBVOZA
 {
-    public partial class ServiceControl:ServiceController
+    public class ServiceControl:ServiceController
     {
         const string FVServiceName = "Privitec Viewer Emulation Service";
         public string lastMessage;
@@ -34,17 +34,13 @@ namespace OBVOZA
         {
             bool tryc = true;
             
-            if(machineName == "localhost" || IsThisMachine(machineName))
+            if(machineName == "localhost")
                 machineName = ".";
             
             try
             {
                 this.MachineName = machineName;
                 this.ServiceName = FVServiceName;
-            }
-            catch (NotImplementedException) when (machineName == ".")
-            {
-                // Mono has no service control; this machine's service is there to be controlled.
             }
             catch (SystemException se)
             {

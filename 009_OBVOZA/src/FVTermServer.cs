@@ -374,7 +374,6 @@ namespace OBVOZA
         if(timeOut != -1)
            r.Timeout = timeOut;
         r.ServicePoint.ConnectionLeaseTimeout = connectionLeaseTimeout;
-        r.ServicePoint.MaxIdleTime = connectionLeaseTimeout;
         HttpWebResponse resp = (HttpWebResponse)r.GetResponse();
         return resp;
      }

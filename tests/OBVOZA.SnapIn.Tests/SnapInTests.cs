@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.ManagementConsole;
@@ -102,8 +103,7 @@ namespace OBVOZA.SnapIn.Tests
             {
                 form.Show();
                 Assert.Equal(name, form.Controls["txtClusterName"].Text);
-                // This machine's name passes the service-control check.
-                form.Controls["txtServer1IP"].Text = Environment.MachineName;
+                form.Controls["txtServer1IP"].Text = "localhost";
                 form.Controls["txtServer2IP"].Text = "localhost";
                 form.Controls["txtServer2Port"].Text = "8x2";
                 ((Button)form.Controls["btnAdd"]).PerformClick();
@@ -111,7 +111,7 @@ namespace OBVOZA.SnapIn.Tests
             Assert.Equal(new[] { "Problem with Port" }, captions);
             // The bad row is left out and the cluster added without it, as coded.
             FVClusterNode added = root.Children.ToArray().OfType<FVClusterNode>().Single(n => n.clusterName == name);
-            Assert.Equal(new[] { Environment.MachineName }, new OBVOZAReg().clusters[name].Select(s => s.IPAddress));
+            Assert.Equal(new[] { "localhost" }, new OBVOZAReg().clusters[name].Select(s => s.IPAddress));
             root.DeleteCluster(added, name);
             Assert.False(new OBVOZAReg().clusters.ContainsKey(name));
         }
@@ -162,6 +162,29 @@ namespace OBVOZA.SnapIn.Tests
             host.Refresh(ServerNode);
             row = view.ResultNodes.ToArray().Single(n => n.DisplayName == id.ToString("0000"));
             Assert.Equal("Stopped", row.SubItemDisplayNames[4]);
+        }
+
+        [Fact]
+        public void DetailsViewFollowsSessionsStartedAndStoppedInTheService()
+        {
+            SessionListView view = Show<SessionListView>(ServerNode, 0);
+            // Each change shows at the ticker's next poll (RefreshSeconds 5): six polls in a row.
+            for (int round = 0; round < 3; round++)
+            {
+                int id = int.Parse(Regex.Match(ServiceFixture.Get("connect/default"), "Identifier=\"(\\d+)\"").Groups[1].Value);
+                Assert.True(Shows(view, id, "Active"));
+                ServiceFixture.Get("stop/" + id);
+                Assert.True(Shows(view, id, "Stopped"));
+            }
+        }
+
+        /// <summary>Waits up to 10 s (two polls) for the session's row to show the status.</summary>
+        static bool Shows(SessionListView view, int id, string status)
+        {
+            for (int i = 0; i < 50; i++, System.Threading.Thread.Sleep(200))
+                if (view.ResultNodes.ToArray().Any(n => n.DisplayName == id.ToString("0000") && n.SubItemDisplayNames[4] == status))
+                    return true;
+            return false;
         }
 
         [Fact]
