@@ -46,10 +46,6 @@ internal partial class Module1
 
 	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern sbyte* ScnName(_SCN* p0);
-
-	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]
-	[SuppressUnmanagedCodeSecurity]
 	public unsafe static extern sbyte* ScnFullName(_SCN* p0);
 
 	[DllImport("valvoranative", CallingConvention = CallingConvention.Cdecl)]

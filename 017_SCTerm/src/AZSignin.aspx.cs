@@ -19,7 +19,7 @@ public partial class AZSignin : System.Web.UI.Page
 	static AZSignin()
 	{
 		Assembly asm = null;
-		try { asm = Assembly.Load("FVSessionFolder"); } catch (System.IO.IOException) { }
+		asm = Assembly.Load("FVSessionFolder");
 		if (asm != null)
 		{
 			Type sOnType = asm.GetType("FVExtensions.AZAdSignon");

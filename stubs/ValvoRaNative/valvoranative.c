@@ -12,8 +12,6 @@
 #include <strings.h>
 #include <ctype.h>
 #include <stdio.h>
-#include <time.h>
-#include <unistd.h>
 #include <pthread.h>
 
 /* The return codes of the engine calls (FVTermLink.RC). */
@@ -30,7 +28,8 @@ static const char *rcText[] = {
 	"file transfer failed",
 	"terminal service not available",
 	"not connected",
-	"no answer in time"
+	"no answer in time",
+	"host not configured"
 };
 
 const char *GetHLRCText(unsigned short rc)
@@ -42,62 +41,19 @@ const char *GetHLRCText(unsigned short rc)
 	return other;
 }
 
-/* Engine settings and state set up by InitDLL's steps. */
-static int traceOn;
-static FILE *traceFile;
-static int termRows, termCols;
-static unsigned char cleanTable[256];
-static unsigned char vtKeys[256];
-static unsigned int sessionSeed;
+/* State set up by InitDLL's steps. */
 static int comInits;
 static void *sia;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-void GetRegistrySettings(void)
-{
-	/* Mono keeps the registry in files the managed side reads; the engine's own switches come from
-	   the environment the start scripts set. */
-	const char *t = getenv("FV_ENGINE_TRACE");
-	traceOn = t != NULL && *t != '\0' && *t != '0';
-}
-
-void InitTrace(void)
-{
-	if (traceOn && traceFile == NULL) {
-		traceFile = fopen(getenv("FV_ENGINE_TRACE"), "a");
-		if (traceFile != NULL)
-			fprintf(traceFile, "%ld engine trace started\n", (long)time(NULL));
-	}
-}
-
-void InitCustVTKeys(void)
-{
-	/* VT key table: every key sends itself, DEL is sent as backspace. */
-	int i;
-	for (i = 0; i < 256; i++)
-		vtKeys[i] = (unsigned char)i;
-	vtKeys[0x7f] = 0x08;
-}
-
-void InitCleanTableA(void)
-{
-	/* Screen text clean table: control characters show as blanks. */
-	int i;
-	for (i = 0; i < 256; i++)
-		cleanTable[i] = (i < 0x20 || i == 0x7f) ? ' ' : (unsigned char)i;
-}
-
-void InitTermInfo(void)
-{
-	termRows = 24;
-	termCols = 80;
-}
-
-void SeedSessionKey(void)
-{
-	sessionSeed = (unsigned int)time(NULL) ^ ((unsigned int)getpid() << 16);
-	srand(sessionSeed);
-}
+/* InitDLL's steps that set up what only the native engine itself used (its trace, key and clean tables,
+   terminal size, key seed): the service stand-in holds all of that, so they have nothing to do here. */
+void GetRegistrySettings(void) { }
+void InitTrace(void) { }
+void InitCustVTKeys(void) { }
+void InitCleanTableA(void) { }
+void InitTermInfo(void) { }
+void SeedSessionKey(void) { }
 
 int ConnectTermService(void)
 {
@@ -236,7 +192,6 @@ SCN *FindScreen(void *linkCtl, const char *name, int appID)
 	return s;
 }
 
-const char *ScnName(SCN *s) { return s->name; }
 const char *ScnFullName(SCN *s) { return s->fullName; }
 int ScnTreatAsDefault(SCN *s) { return s->treatAsDefault; }
 

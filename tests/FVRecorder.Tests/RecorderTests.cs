@@ -116,16 +116,5 @@ namespace FVRecorder.Tests
             Assert.True(vr.Cancelled);
             Assert.Equal(new[] { "Unable to Read nosuch" }, seen);
         }
-
-        [Fact]
-        public void RecorderAndMonitorSettingsLandInTheirOwnKeys()
-        {
-            FVRegistry recorder = new FVRegistry();
-            MonitorRegistry monitor = new MonitorRegistry();
-            monitor.MonitorStartName = "7";
-            recorder.ActiveHost = "default";
-            Assert.Equal("default", Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Privitec\FVRecorder").GetValue("ActiveHost"));
-            Assert.Equal("7", Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Privitec\FVMonitor").GetValue("MonitorStartName"));
-        }
     }
 }

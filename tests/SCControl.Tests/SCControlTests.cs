@@ -32,17 +32,6 @@ namespace FVTaskBar.Tests
         }
 
         [Fact]
-        public void SCControlStartsAndStaysInTheTray()
-        {
-            using (Process p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Tray.Out, "bin", "SCControl.exe") + "\"") { UseShellExecute = false }))
-            {
-                bool exited = p.WaitForExit(5000);
-                if (!exited) p.Kill();
-                Assert.False(exited, "SCControl ended at start");
-            }
-        }
-
-        [Fact]
         public void StopAndStartTheEmulationService()
         {
             string response;

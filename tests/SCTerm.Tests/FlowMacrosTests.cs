@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Xml.Linq;
@@ -21,6 +22,20 @@ namespace SCTerm.Tests
 		{
 			string path = "Macros/FlowMacros.aspx?" + query;
 			return form.Length == 0 ? Send(path) : Post(path, null, form);
+		}
+
+		/// <summary>
+		/// Calls an action that saves an admin setting into web.config. Mono restarts the app as soon as the file
+		/// changes: the answer may be cut off (an exception text, nothing, or no answer at all), and a request sent
+		/// while the old app unloads may be dropped, so the restart is waited out before the next request.
+		/// </summary>
+		static void Save(string query, params string[] form)
+		{
+			string answer = "ok";
+			try { answer = Action(query, form); }
+			catch (WebException e) when (e.Status == WebExceptionStatus.Timeout) { }
+			Assert.True(answer == "ok" || answer == "" || answer.Contains("ThreadAbortException"), answer);
+			Thread.Sleep(PageTests.restartMs);
 		}
 
 		static string Token(string key, string password = startupPassword)
@@ -69,8 +84,15 @@ namespace SCTerm.Tests
 			req.ConnectionGroupName = "other address";
 			req.ServicePoint.BindIPEndPointDelegate = (sp, remote, retry) => new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0);
 			req.Timeout = 60000;
-			using (var r = new StreamReader(req.GetResponse().GetResponseStream()))
-				Assert.Contains("can only be opened by a user logged on directly", r.ReadToEnd());
+			try
+			{
+				using (var r = new StreamReader(req.GetResponse().GetResponseStream()))
+					Assert.Contains("can only be opened by a user logged on directly", r.ReadToEnd());
+			}
+			finally
+			{
+				req.ServicePoint.BindIPEndPointDelegate = null;     // the service point is shared: later requests come from 127.0.0.1
+			}
 			Soap("TermClose", "sessionKey", key);
 		}
 
@@ -92,56 +114,56 @@ namespace SCTerm.Tests
 			Assert.Contains("\"name\":\"Inquiry\",\"server\":true", Action("action=list&sessionKey=" + key));
 			Assert.Equal("{\"status\":\"ok\",\"message\":\"\"}", Action("action=runMacro&sessionKey=" + key + "&name=Inquiry&pub=true"));
 			XElement r = menu;
+			string xfer = "";
 			var clock = Stopwatch.StartNew();
+			Action<int> sync = timeOut =>
+			{
+				r = Soap("TermSync", "sessionKey", key, "hostWriteCount", Value(r, "hostWriteCount"), "timeOut", timeOut, "keyCount", 1);
+				xfer += Value(r, "xferJson");
+			};
 			while (!Value(r, "updStream").Contains("REVERSED:") && clock.ElapsedMilliseconds < 30000)
-				r = Soap("TermSync", "sessionKey", key, "hostWriteCount", Value(r, "hostWriteCount"), "timeOut", 5000, "keyCount", 1);
+				sync(5000);
 			Assert.Contains("REVERSED:   orcam revreS", Value(r, "updStream"));
 			// the macro's result reaches the client as its request (status line, then completion)
 			while (!(Value(r, "xferJson") ?? "").Contains("completionStatus") && clock.ElapsedMilliseconds < 30000)
-				r = Soap("TermSync", "sessionKey", key, "hostWriteCount", Value(r, "hostWriteCount"), "timeOut", 2000, "keyCount", 1);
+				sync(2000);
 			Assert.Contains("\"MacRequest\":{\"request\":\"completionStatus\"", Value(r, "xferJson"));
 			Assert.Contains("\"status\":\"ok\"", Action("action=macroResp&sessionKey=" + key + "&MacroDialogRC=ok"));
-			Assert.Matches("\"newFiles\":\\[\\{\"name\":\"FVP[^\"]*\\.fvp\"", Action("action=getPrtFiles&sessionKey=" + key));   // the macro's print
+			// the macro's print is announced to the client and downloads through *.fvp, a PCL file (reset first)
+			string print = Regex.Match(xfer, "\"name\":\"(FVP[^\"]*\\.fvp)\"").Groups[1].Value;
+			Assert.StartsWith("\u001BE", Send("print/" + key + "/" + print));
 			Soap("TermClose", "sessionKey", key);
 		}
 
 		[Fact]
 		public void AdminPasswordAuthorsAdminsAndLogonInfo()
 		{
-			// A host of its own, with Windows security on for it (its users are refused: Mono gives no Windows identity).
-			const string host = "AdminTest";
+			// A host of its own (Host1, which the service offers), with Windows security on for it (its users are refused: Mono gives no Windows identity).
+			const string host = "Host1";
 			string path = Path.Combine(WebRoot, "web.config");
 			string key = Value(Soap("TermStart", "hostName", host), "sessionKey");
 			PageTests.WithWebConfig(doc => doc.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", "windowsSec_for_" + host), new XAttribute("value", "admins:dom\\alice"))), () =>
 			{
 				string q = "sessionKey=" + key + "&secToken=" + Token(key);
 				Assert.Equal("ResetPublicPW: hostName and active PW do not match", Action("action=resetpw&" + q + "&oldPW=wrong&newPW=x"));
-				Assert.Equal("ok", Action("action=resetpw&" + q + "&oldPW=" + startupPassword + "&newPW=" + Uri.EscapeDataString("n3w+pw")));
+				Save("action=resetpw&" + q + "&oldPW=" + startupPassword + "&newPW=" + Uri.EscapeDataString("n3w+pw"));
 				Assert.Contains("Admin Password invalid", Action("action=AdminLogon&sessionKey=" + key + "&adminPW=" + startupPassword));
 				q = "sessionKey=" + key + "&secToken=" + Token(key, "n3w+pw");
-				Assert.Equal("ok", Action("action=setauthorinfo&" + q + "&authors=" + Uri.EscapeDataString("dom/bob")));
+				Save("action=setauthorinfo&" + q + "&authors=" + Uri.EscapeDataString("dom/bob"));
 				Assert.Equal("{\"status\":\"ok\",\"Authors\":\"|dom/bob|\"}", Action("action=getauthorinfo&sessionKey=" + key));
 				Assert.Equal("{\"status\":\"ok\",\"Admins\":\"|dom/alice|\"}", Action("action=getadmininfo&sessionKey=" + key));
-				Assert.Equal("ok", Action("action=setadmininfo&" + q + "&admins=" + Uri.EscapeDataString("dom/alice|dom/carol")));
-				Assert.Equal("ok", Action("action=setlogoninfo&" + q, "findWhen", "@1,2='NO SUCH SCREEN'", "idAt", "@6,20,8", "OKWhen", "@1,2='MAIN MENU'", "BadWhen", "@1,2='NO SUCH SCREEN'"));
+				Save("action=setadmininfo&" + q + "&admins=" + Uri.EscapeDataString("dom/alice|dom/carol"));
+				Save("action=setlogoninfo&" + q, "findWhen", "@1,2='NO SUCH SCREEN'", "idAt", "@6,20,8", "OKWhen", "@1,2='MAIN MENU'", "BadWhen", "@1,2='NO SUCH SCREEN'");
 				Assert.Equal("{\"status\":\"ok\",\"FindWhen\":\"@1,2='NO SUCH SCREEN';\",\"ReadAt\":\"@6,20,8\",\"OKWhen\":[\"@1,2='MAIN MENU';\"],\"BadWhen\":[\"@1,2='NO SUCH SCREEN';\"]}",
 					Action("action=getlogoninfo&sessionKey=" + key));
 				// saved into web.config, the rest of the file (e.g. the print handler) as it was
 				string cfg = File.ReadAllText(path);
-				Assert.Contains("<add key=\"macroAuthors_for_AdminTest\" value=\"|dom\\bob|\" />", cfg);
-				Assert.Contains("<add key=\"windowsSec_for_AdminTest\" value=\"admins:|dom\\alice|dom\\carol|;\" />", cfg);
-				Assert.Contains("<add key=\"userid_admintest_readat\" value=\"@6,20,8\" />", cfg);
+				Assert.Contains("<add key=\"macroAuthors_for_Host1\" value=\"|dom\\bob|\" />", cfg);
+				Assert.Contains("<add key=\"windowsSec_for_Host1\" value=\"admins:|dom\\alice|dom\\carol|;\" />", cfg);
+				Assert.Contains("<add key=\"userid_host1_readat\" value=\"@6,20,8\" />", cfg);
 				Assert.Contains("path=\"*.fvp\"", cfg);
 			});
-			// Mono holds back the app's reload for 6 to 12 s after the app saved web.config itself: touch the given-back
-			// file until the app has restarted with it, so that the next test's changes are seen.
-			PageTests.Eventually("Macros/FlowMacros.aspx?action=getauthorinfo&sessionKey=" + key, a =>
-			{
-				if (a.Contains("\"Authors\":\"*\""))
-					return true;
-				File.SetLastWriteTimeUtc(path, DateTime.UtcNow);
-				return false;
-			});
+			Assert.Equal("{\"status\":\"ok\",\"Authors\":\"*\"}", Action("action=getauthorinfo&sessionKey=" + key));
 			PageTests.Eventually("Macros/FlowMacros.aspx?action=closeSession&closeKey=" + key, a => a.Contains("Closing open session"));
 		}
 
@@ -216,6 +238,10 @@ namespace SCTerm.Tests
 			string q = "sessionKey=" + key + "&hostFName=SCTEST.DATA&pcFName=sctest.txt&opts=ASCII";
 			Assert.Equal("This method doesn't support anything but receive for 3270 transfers at this time.", Action("action=xfer3270&dir=send&" + q));
 			Assert.Equal("3270 IND$FILE Receive started...", Action("action=xfer3270&dir=receive&" + q));
+			// the client learns the PC file's name and downloads it from the transfer folder
+			XElement r = Soap("TermSync", "sessionKey", key, "hostWriteCount", 1, "timeOut", 1000, "keyCount", 1);
+			Assert.Contains("\"recvFile\":\"sctest.txt\"", Value(r, "xferJson"));
+			Assert.Equal("from the host", Send("xfer.fvsf/" + key + "/sctest.txt"));
 			Assert.Equal("OK 13 bytes received from SCTEST.DATA", Action("action=endxfer&sessionKey=" + key));
 			Soap("TermClose", "sessionKey", key);
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -79,6 +80,7 @@ namespace SCTerm.Tests
 			string page = Send(profile);
 			Assert.Contains("function InitSettings()", page);
 			Assert.Contains("parent.AddHost('default;Simulated host');", page);
+			Assert.Matches(@"parent\.SetProfile\(([^,]*,){10}'default',", page);     // TermHost: the default host
 			Assert.Contains("{MACROS:false,MSOFFICE:false,FILEXFER:false,JSAPI:false,PRINTING:false,SERVEXT:false,MULTIPROT:false}", page);
 			WithWebConfig(doc => doc.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", "WindowTitle"), new XAttribute("value", "Test Title"))),
 				() => Assert.Contains("parent.winTitle='Test Title';", Eventually(profile, answer => answer.Contains("winTitle"))));
@@ -152,14 +154,41 @@ namespace SCTerm.Tests
 			});
 		}
 
-		[Fact]
-		public void PassThruPageShowsSession()
+		static Dictionary<string, string> Hidden(string page)
 		{
-			string key = Value(Soap("TermStart", "hostName", "default"), "sessionKey");
-			string page = Send("SCTerm/default.aspx?SC_A=&SC_K=" + key);
-			Assert.Contains("parent.SCdecode(", page);
+			return Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+				.ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+		}
+
+		/// <summary>The pass-through page's form posted back as its script posts it: the page's own fields, an AID key and input fields.</summary>
+		static string PassThru(string page, string aid, int offset, string text)
+		{
+			var fields = Hidden(page);
+			fields["SC_A"] = aid;
+			fields["SC_C"] = offset.ToString();
+			fields["S__" + offset] = text;
+			return Post("SCTerm/default.aspx", null, fields.SelectMany(f => new[] { f.Key, f.Value }).ToArray());
+		}
+
+		static int ActiveSessions()
+		{
+			return int.Parse(Regex.Match(Admin("list/1..10/activeOnly"), "active=\"([0-9]+)\"").Groups[1].Value);
+		}
+
+		[Fact]
+		public void PassThruPageFollowsOneSession()
+		{
+			int before = ActiveSessions();
+			string page = Send("SCTerm/default.aspx");
 			Assert.Contains("SIGN ON", page);
-			Assert.Contains("name=\"SC_HW\"", page);
+			string key = Hidden(page)["SC_K"];
+			page = PassThru(page, "[enter]", 424, "tester");        // the user ID
+			Assert.Contains("MAIN MENU", page);
+			Assert.Equal(key, Hidden(page)["SC_K"]);
+			page = PassThru(page, "[enter]", 822, "1");             // the menu's option
+			Assert.Contains("TEXT ===>", page);                         // the inquiry screen
+			Assert.Equal(key, Hidden(page)["SC_K"]);
+			Assert.Equal(before + 1, ActiveSessions());
 			Soap("TermClose", "sessionKey", key);
 		}
 	}

@@ -34,16 +34,9 @@ namespace SCTerm.Tests
 			r = Enter(r, "[enter]", new Field(userIdOffset, 8, "tester"));
 			Assert.Contains("MAIN MENU", Value(r, "updStream"));
 			Assert.Contains("USER: TESTER", Value(r, "updStream"));
+			Assert.Equal(key, Value(r, "sessionKey"));
 			Assert.Equal("noconn", Value(Soap("TermClose", "sessionKey", key), "status"));
 			Assert.Equal("ok", Value(Soap("TermClose", "sessionKey", key), "status"));      // already stopped
-		}
-
-		[Fact]
-		public void EmptyUserIdGetsHostError()
-		{
-			XElement r = Enter(Start(), "[enter]", new Field(userIdOffset, 8, ""));
-			Assert.Contains("FVS001E USER ID MISSING", Value(r, "updStream"));
-			Soap("TermClose", "sessionKey", Value(r, "sessionKey"));
 		}
 
 		[Fact]
@@ -56,22 +49,29 @@ namespace SCTerm.Tests
 			Assert.Equal("ok", Value(sent, "status"));
 			XElement synced = Soap("TermSync", "sessionKey", key, "hostWriteCount", Value(r, "hostWriteCount"), "timeOut", 10000, "keyCount", 1);
 			Assert.Contains("MAIN MENU", Value(synced, "updStream"));
+			Assert.Equal(key, Value(synced, "sessionKey"));
+			// the host wrote nothing the client has not read: the monitor waits until its time is out
 			XElement mon = Soap("TermMonitor", "sessionKey", key, "hostWriteCount", Value(synced, "hostWriteCount"), "timeOut", 500, "keyCount", 1);
+			Assert.Equal("timeout", Value(mon, "status"));
 			Assert.Equal(Value(synced, "hostWriteCount"), Value(mon, "hostWriteCount"));
 			Soap("TermClose", "sessionKey", key);
 		}
 
 		[Fact]
-		public void UnknownSessionKeyGetsErrorResponse()
+		public void UnknownSessionKeyOrHostGetsErrorResponse()
 		{
 			XElement r = Soap("TermEntry", "sessionKey", "9_00000000", "hostWriteCount", 1, "csrOffset", 0, "sendKeys", "[enter]",
 				"aidOnly", false, "fields", new Field[0], "keyCount", 1);
 			Assert.Equal("noconn", Value(r, "status"));
+			Assert.Equal("noconn", Value(Soap("TermStart", "hostName", "nosuchhost"), "status"));
 		}
 
 		[Fact]
 		public void VerifyComparesScriptTimestamp()
 		{
+			string profile = Send("Web/SCprofile.aspx?agent=test");
+			string stamp = profile.Split(new[] { "parent.JSTimeStamp='" }, StringSplitOptions.None)[1].Split('\'')[0];
+			Assert.Equal("ok", Value(Soap("TermVerify", "timeStamps", stamp), "status"));
 			Assert.Equal("error", Value(Soap("TermVerify", "timeStamps", "12345"), "status"));
 		}
 

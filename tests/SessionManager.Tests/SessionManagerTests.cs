@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading;
 using FVTermLink;
 using ValvoRa.Tests;
@@ -21,7 +20,7 @@ namespace SessionManager.Tests
 
 		static SessionInfo Row(string key)
 		{
-			return EngineLink.Engine.ListSessions().FirstOrDefault(s => s.sessionKey == key);
+			return EngineLink.Engine.GetSession(key);
 		}
 
 		static void WaitFor(Func<bool> done)

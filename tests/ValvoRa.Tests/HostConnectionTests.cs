@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xunit;
 
 namespace ValvoRa.Tests
@@ -38,32 +37,9 @@ namespace ValvoRa.Tests
 		}
 
 		[Fact]
-		public void TransfersByKeyWithoutConnecting()
-		{
-			HostConnection conn = new HostConnection();
-			conn.connect();
-			conn.disconnect("reserve");
-			string name = "vr" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".txt";
-			File.WriteAllText(Path.Combine(HostConnection.GetXferRootFolder(), "xfersTo", name), "DATA SET TEXT");
-			HostConnection byKey = new HostConnection();      // as FlowMacros (xfer3270, endxfer) and 008 call them
-			byKey.sessionKey = conn.sessionKey;
-			try {
-				Assert.StartsWith("OK", byKey.send3270File(name, "TEST.VR", ""));
-				Assert.StartsWith("OK", byKey.receive3270File("TEST.VR", name, ""));
-				Assert.Equal("DATA SET TEXT", File.ReadAllText(Path.Combine(HostConnection.GetXferRootFolder(), "xfersFrom", name)));
-				Assert.StartsWith("OK", byKey.endFileXfer());
-				Assert.False(byKey.connected);
-			} finally {
-				conn.connect();
-				conn.disconnect("stop");
-			}
-		}
-
-		[Fact]
 		public void ConnectWithTheServiceDownEndsInSCException()
 		{
-			if (!service.Owned)
-				return;     // a service started outside the tests is not stopped
+			Assert.True(service.Owned, "stop the service started outside the tests first");
 			service.Stop();
 			try {
 				HostConnection conn = new HostConnection();

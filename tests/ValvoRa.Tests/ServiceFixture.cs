@@ -26,7 +26,7 @@ namespace ValvoRa.Tests
 		static bool Answers()
 		{
 			try {
-				return EngineLink.Engine.Ping() != null;
+				return EngineLink.Engine.GetServerInfo() != null;
 			} catch (Exception) {
 				return false;
 			}

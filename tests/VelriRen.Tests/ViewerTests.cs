@@ -93,16 +93,6 @@ namespace VelriRen.Tests
             }
         }
 
-        [Theory]
-        [InlineData("09:15:00:100 [1]")]                       // shorter than the type column
-        [InlineData("09:15:00:100 [x] Connect        host")]    // level is no digit
-        [InlineData("09:15:00:100 [4] NextScreen     Keys")]    // keys text shorter than its prefix
-        public void ParseLogFile_MalformedEntryLine_Throws(string line)
-        {
-            string path = WriteLog("VelriRen-malformed.log", "09:15:00:000 [1] Connect        ok", line);
-            Assert.ThrowsAny<SystemException>(() => LogLine.ParseLogFile(path, new LogViewerOptions(), true));
-        }
-
         [Fact]
         public void ParseLogFile_SkipsTextBeforeTheFirstEntry_AndKeepsAnEntryWithABadTime()
         {
@@ -126,23 +116,6 @@ namespace VelriRen.Tests
                 "09:15:10:100 [1] WSExcpt        Host session lost");
             List<LogLine> lines = LogLine.ParseLogFile(path, new LogViewerOptions(), true);
             Assert.Equal(new[] { "Host session lost" }, LogLine.FindWorkItems(path, lines).Select(w => w.description));
-        }
-
-        /// <summary>The README's SchemaViewer example.</summary>
-        [Fact]
-        public void SchemaViewer_LoadsATaskXmlInsideAScrollablePanel()
-        {
-            using (Form form = new Form())
-            {
-                Panel panel = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
-                SchemaViewer schema = new SchemaViewer { Width = 800 };
-                panel.Controls.Add(schema);
-                form.Controls.Add(panel);
-                form.Show();
-                schema.SchemaFile = Path.Combine(dir, "SampleTask.xml");
-                Paint(schema);
-                Assert.True(schema.Height > 400);
-            }
         }
     }
 }

@@ -151,7 +151,7 @@ namespace FVPrinting {
     // Instance Methods for PCL printers
     System.IO.StreamWriter sw = null;
 
-    string PCL_RESET = "\x1BE";
+    string PCL_RESET = "\u001BE";
     bool sessionPrintEnded = false;
 
     //----------------[ Base External Methods ]---------------------------------------------------

@@ -77,7 +77,7 @@ namespace ValvoRa
 			return si;
 		}
 
-		private void SetInfo(string name, string value)
+		internal void SetInfo(string name, string value)
 		{
 			if (!fConnected)
 				return;
@@ -113,8 +113,6 @@ namespace ValvoRa
 			req.userLocation = MySessionUserLocation;
 			req.luName = MyLUName;
 			req.sessionType = MySessionType;
-			req.licensedUser = MyLicensedUser;
-			req.sshUser = MySessionSSHUser;
 			req.port = MySessionPort;
 			req.sessionHost = MySessionHost;
 
@@ -146,6 +144,7 @@ namespace ValvoRa
 			MySessionType = si.sessionType;
 			if (si.userLocation != null)
 				MySessionUserLocation = si.userLocation;
+			MyCookieName = si.cookieName;
 			if (si.owner != null && req.mode != "monitor" && req.mode != "sendonly")
 				MyOwner = si.owner;
 			fNewSession = si.newSession;
@@ -254,10 +253,13 @@ namespace ValvoRa
 			set { MySessionUserLocation = value; SetInfo("userLocation", value); }
 		}
 
+		/// <summary>
+		/// The web client's name for the session, as the session holds it; its key while nobody named it.
+		/// </summary>
 		public string sessionCookieName
 		{
-			get { return MyCookieName; }
-			set { MyCookieName = value; }
+			get { return MyCookieName ?? MySessionKey; }
+			set { MyCookieName = value; SetInfo("cookieName", value); }
 		}
 
 		public string hostLUName

@@ -10,7 +10,6 @@ namespace ValvoRa
 	public partial class HostScreen
 	{
 		private int MyOriginOffset;
-		private int MyPrevReadCount;
 		private int bellBase;
 		private string MyPaddingChar;
 		private bool fPaddingMode;
@@ -118,12 +117,12 @@ namespace ValvoRa
 		}
 
 		/// <summary>
-		/// The host write count a client last read; kept for the caller.
+		/// The host write count a client last read, as the session holds it.
 		/// </summary>
 		public int prevReadCount
 		{
-			get { return MyPrevReadCount; }
-			set { MyPrevReadCount = value; }
+			get { return Snap("prevReadCount").prevReadCount; }
+			set { pOwner.SetInfo("prevReadCount", value.ToString()); }
 		}
 
 		/// <summary>
@@ -364,8 +363,9 @@ namespace ValvoRa
 		}
 
 		/// <summary>
-		/// Waits until the host wrote past hostWriteCount (-1: since the last AID key) or maxTime
-		/// milliseconds passed; waitForUpdateFlag tells which.
+		/// Waits until the host wrote past hostWriteCount (-1: a write the session has not read, that
+		/// is past prevReadCount and past the last AID key) or maxTime milliseconds passed;
+		/// waitForUpdateFlag tells which.
 		/// </summary>
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool waitForUpdate(int maxTime, int hostWriteCount)

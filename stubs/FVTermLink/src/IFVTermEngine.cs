@@ -3,7 +3,7 @@
 // (stubs/FVTermService) publishes one object implementing IFVTermEngine over .NET Remoting on a loopback
 // TcpChannel, and ValvoRa calls it through EngineLink (EngineLink.cs).
 //
-// CONTRACT (owned by the ValvoRa side; the service implements it; changes are noted at the bottom)
+// CONTRACT (owned by the ValvoRa side; the service implements it)
 // ------------------------------------------------------------------------------------------------
 // Publishing: the service registers a TcpChannel bound to 127.0.0.1 on EngineLink.Port (env FV_ENGINE_PORT;
 // else registry HKLM\SOFTWARE\Privitec\Viewer\Settings "EnginePort", DWORD; else 18083) and
@@ -24,7 +24,6 @@
 // GetHLRCText (stubs/ValvoRaNative) turns each into text, so the service only returns the number.
 //
 // Members:
-//  Ping()              -> a short version text; used to test the channel.
 //  GetServerInfo()     -> allocatedSessions (table size), availableSessions (free slots = size - sessions
 //                         in the table), onHold (the server refuses new sessions while true; set by the
 //                         admin side), features = 0 and pooledLicenses = 0 (NO licence: always 0),
@@ -35,14 +34,15 @@
 //            take an "available" session of that pool (newSession=false); if none, start a new pooled
 //            session (newSession=true) unless onHold or the table is full (RC_NOTAVAILABLE).
 //            req.options containing "newsession:yes" always starts a new session. Without a key and
-//            without a pool: start a new session (newSession=true) on req.hostName (empty = "default").
+//            without a pool: start a new session (newSession=true) on req.hostName (empty = "default"); a host
+//            the service does not offer (its Hosts setting) gives RC_NOHOST.
 //            A new session shows the host's sign-on screen. onHold refuses new sessions with RC_ONHOLD;
 //            a full table gives RC_TABLEFULL.
 //       "monitor": attach to an existing session (key required) as an observer; the state is not changed.
 //       "sendonly": attach to an existing session (key required) to send keys; state not changed.
 //       The session remembers req.owner, application, userLocation, luName (else the "luName:" option of
 //       req.options, else "LU" + number),
-//       sessionType ("TN3270" if empty), licensedUser, options, sshUser; SessionInfo shows them.
+//       sessionType ("TN3270" if empty), options; SessionInfo shows them.
 //  Disconnect(key, mode) -> rc. mode (lower case): "reserve" -> state "reserved" (kept for its key);
 //       "release" -> a pooled session becomes "available", an unpooled one "reserved"; "stop" -> the
 //       session ends and leaves the table; "switch" and "@x-a" -> detach this caller only, the state stays
@@ -51,7 +51,6 @@
 //       "stop". Unknown key -> RC_NOSESSION (except "@x-a"/"switch": 0).
 //  CheckKey(key, ref message) -> true when the session exists; otherwise false and message says why.
 //  GetSession(key)     -> SessionInfo, or null for an unknown key.
-//  ListSessions()      -> every session in the table (the admin/session-table view).
 //  GetScreen(key)      -> ScreenSnapshot of the session's screen (null for an unknown key).
 //  PutKeys(key, keys)  -> rc. keys: plain characters are typed at the cursor into unprotected fields
 //       (set the field's MDT, move the cursor, skip to the next unprotected field at field end);
@@ -70,7 +69,8 @@
 //  MoveCursor(key, offset) -> rc.
 //  WaitForUpdate(key, sinceWriteCount, maxMs) -> WFU code: returns WFU_CHANGED as soon as the host write
 //       count is above sinceWriteCount (sinceWriteCount < 0 means "the count when the last AID key was
-//       sent"), WFU_TIMEOUT after maxMs (maxMs < 0: 60000, the service's cap; never wait longer),
+//       sent, or the session's prevReadCount if that is higher": a host write not read yet), WFU_TIMEOUT
+//       after maxMs (maxMs < 0: 60000, the service's cap; never wait longer),
 //       WFU_CANCELLED if the session stops while waiting, WFU_NONE for an unknown key.
 //  KeepAlive(key)      -> rc; resets the session's idle time.
 //  LogText(key, category, text) -> appends "time<TAB>key<TAB>category<TAB>text" to the service's log
@@ -80,7 +80,8 @@
 //       unknown key.
 //  SetSessionUser(key, user) -> false for an unknown key; else stores it and returns true.
 //  SetSessionInfo(key, name, value) -> rc; changes one value of a connected session after Connect:
-//       name "owner", "application", "userLocation" (e.g. "closed"), "luName" store the text;
+//       name "owner", "application", "userLocation" (e.g. "closed"), "luName", "cookieName" store the text,
+//       "prevReadCount" the number (the host write count a client last read; ScreenSnapshot shows it);
 //       "printFilesReady", "xferSendReady", "xferReceiveReady", "xferInfoAvailable", "macroRequestReady"
 //       with "false" clear
 //       that flag (until the next print job / transfer event sets it again).
@@ -88,13 +89,14 @@
 //  GetSessionPrintFolder(key) -> the session's print folder (created; files of finished print jobs go
 //       there); null for an unknown key.
 //  StartSessionPrint(key) -> path of a new print job file WITHOUT extension in the print folder, its
-//       name starting "FVP" (e.g. FVP0001; the caller writes "<path>.tmp"; 012 lists FVP*.* as new files); printServerActive becomes true; on failure a text starting "No".
+//       name starting "FVP" (e.g. FVP0001; the caller writes "<path>.tmp"; 012 lists FVP*.* as new files); printServerActive becomes true for the rest of the session; on failure a text starting "No".
 //  EndSessionPrint(key, type) -> rc; ends the job (type e.g. "PCL"), renames "<path>.tmp" to
 //       "<path>.fvp" if it exists (012's FVPrintHandler serves *.fvp; it marks served files "S..."),
 //       printFilesReady becomes true until the folder is empty.
 //  Send3270File(key, hostFile, pcFile, options) / Receive3270File(...) -> a result text ("OK ..." or the
 //       error). Send copies pcFile (under xferRootFolder/xfersTo if relative) to the simulated host's data
-//       set hostFile; Receive copies the host data set to pcFile (under xfersFrom if relative). The
+//       set hostFile; Receive copies the host data set to pcFile (under xfersFrom if relative) and sets
+//       xferReceiveReady/xferReceiveFileName (pcFile as given). The
 //       session's XferState follows (status codes as ValvoRa.XferInfo.GetXferStatus: 0 none, 1 send
 //       started, 2 send active, 3 send OK, 4 send error, 5..8 the same for receive; type 1 = ind$file).
 //  XferSendFileReady(key, fileName) -> true when fileName is ready to send (exists under xfersTo);
@@ -108,13 +110,6 @@
 //       null pool gives all zeros.
 //  SetPoolMax(pool, max) -> rc.
 // ------------------------------------------------------------------------------------------------
-// Changes after CONTRACT-READY:
-//  1. SetSessionInfo(key, name, value) added; print job names start with "FVP".
-//  2. Clarified: LogText takes a null key; GetPoolCounts of an unknown pool is all zeros; every call
-//     that takes a key treats a null or unknown key as unknown (no exception).
-//  3. EngineLink.Port reads FV_ENGINE_PORT before the registry, as the service's Settings do.
-//  4. SetSessionInfo(key, "macroRequestReady", "false") clears the macro request (012 consumes it so).
-//  5. Keys are "<slot>_<random>"; luName may come from the "luName:" option; print files end in ".fvp".
 using System;
 
 namespace FVTermLink
@@ -124,14 +119,12 @@ namespace FVTermLink
 	/// </summary>
 	public interface IFVTermEngine
 	{
-		string Ping();
 		ServerInfo GetServerInfo();
 
 		EngineResult Connect(ConnectRequest req);
 		int Disconnect(string key, string mode);
 		bool CheckKey(string key, ref string message);
 		SessionInfo GetSession(string key);
-		SessionInfo[] ListSessions();
 
 		ScreenSnapshot GetScreen(string key);
 		int PutKeys(string key, string keys);
@@ -181,6 +174,7 @@ namespace FVTermLink
 		public const int RC_NOSERVICE = 10;     // the service cannot be reached (set by ValvoRa, not the service)
 		public const int RC_NOTCONNECTED = 11;  // no session attached (set by ValvoRa)
 		public const int RC_TIMEOUT = 12;       // no answer in time (set by ValvoRa)
+		public const int RC_NOHOST = 13;        // the service offers no such host
 
 		// WaitForUpdate results; the same numbers as HostScreen.waitForUpdateFlag's names.
 		public const int WFU_NONE = 0;
@@ -203,8 +197,6 @@ namespace FVTermLink
 		public string userLocation;
 		public string luName;
 		public string sessionType;
-		public string licensedUser;
-		public string sshUser;
 		public int port;
 		public string sessionHost;
 	}
@@ -229,6 +221,7 @@ namespace FVTermLink
 		public string application;
 		public string user;            // as GetSessionUser returns it
 		public string userLocation;
+		public string cookieName;      // the web client's name for the session (SetSessionInfo), null if unset
 		public string sessionType;
 		public string options;
 		public bool newSession;        // true in the EngineResult of the Connect that started it
@@ -273,6 +266,7 @@ namespace FVTermLink
 		public FieldInfo[] fields;     // in screen order
 		public int cursorOffset;
 		public int hostWriteCount;
+		public int prevReadCount;      // the host write count a client last read (SetSessionInfo)
 		public int bellCount;          // alarms written by the host so far
 		public bool msgWaiting;
 		public bool keyboardLocked;    // OIA input inhibited

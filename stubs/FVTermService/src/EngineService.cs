@@ -24,11 +24,6 @@ namespace FVTermService
 			return null;
 		}
 
-		public string Ping()
-		{
-			return Version;
-		}
-
 		public ServerInfo GetServerInfo()
 		{
 			lock (table.Lock) {
@@ -76,7 +71,8 @@ namespace FVTermService
 						if (r.rc == RC.RC_TABLEFULL && !string.IsNullOrEmpty(req.pool))
 							r.rc = RC.RC_NOTAVAILABLE;
 						if (r.rc != RC.OK) {
-							r.message = r.rc == RC.RC_ONHOLD ? "The server is on hold" : r.rc == RC.RC_NOTAVAILABLE ? "No session available in pool " + req.pool : "The session table is full";
+							r.message = r.rc == RC.RC_ONHOLD ? "The server is on hold" : r.rc == RC.RC_NOTAVAILABLE ? "No session available in pool " + req.pool
+								: r.rc == RC.RC_NOHOST ? "No host " + req.hostName : "The session table is full";
 							return r;
 						}
 					}
@@ -88,8 +84,6 @@ namespace FVTermService
 					string lu = !string.IsNullOrEmpty(req.luName) ? req.luName : Option(options, "luName");
 					if (!string.IsNullOrEmpty(lu)) s.luName = lu;
 					if (!string.IsNullOrEmpty(req.sessionType)) s.sessionType = req.sessionType;
-					if (req.licensedUser != null) s.licensedUser = req.licensedUser;
-					if (req.sshUser != null) s.sshUser = req.sshUser;
 					if (req.options != null && !s.newSession) s.options = req.options;
 				}
 				s.connections++;
@@ -156,12 +150,6 @@ namespace FVTermService
 			}
 		}
 
-		public SessionInfo[] ListSessions()
-		{
-			lock (table.Lock)
-				return table.All().ConvertAll(s => s.Info()).ToArray();
-		}
-
 		public ScreenSnapshot GetScreen(string key)
 		{
 			lock (table.Lock) {
@@ -219,7 +207,7 @@ namespace FVTermService
 				if (s == null)
 					return RC.WFU_NONE;
 				if (sinceWriteCount < 0)
-					sinceWriteCount = s.aidWriteCount;
+					sinceWriteCount = Math.Max(s.aidWriteCount, s.prevReadCount);
 				bool macro = s.macroRequestReady;
 				while (true) {
 					if (s.stopping)
@@ -284,6 +272,8 @@ namespace FVTermService
 				case "application": s.application = value; break;
 				case "userLocation": s.userLocation = value; break;
 				case "luName": s.luName = value; break;
+				case "cookieName": s.cookieName = value; break;
+				case "prevReadCount": int.TryParse(value, out s.prevReadCount); break;
 				case "printFilesReady": if (off) s.printFilesReadyCleared = true; break;
 				case "xferSendReady": if (off) s.xferSendReady = false; break;
 				case "xferReceiveReady": if (off) s.xferReceiveReady = false; break;
@@ -356,7 +346,6 @@ namespace FVTermService
 					Log.Write(key, "print", Path.GetFileName(s.printJob) + ".fvp ended (" + type + ")");
 				}
 				s.printJob = null;
-				s.printServerActive = false;
 				s.printFilesReadyCleared = false;
 				return RC.OK;
 			}
@@ -407,7 +396,7 @@ namespace FVTermService
 				s.xfer.message = "OK " + s.xfer.transferred + " bytes " + (send ? "sent to " + hostFile : "received from " + hostFile);
 				if (!send) {
 					s.xferReceiveReady = true;
-					s.xferReceiveFileName = to;
+					s.xferReceiveFileName = pcFile;
 				}
 				return s.xfer.message;
 			}

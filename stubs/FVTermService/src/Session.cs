@@ -15,12 +15,12 @@ namespace FVTermService
 		public int id;                  // slot number 1..allocatedSessions (the admin API's Identifier)
 		public string key;
 		public string state = "active"; // active, reserved, available
-		public string hostName, pool, owner, application, userLocation, luName, sessionType, licensedUser, options, sshUser;
+		public string hostName, pool, owner, application, userLocation, luName, cookieName, sessionType, options;
 		public string user;             // SetSessionUser's value
 		public string sessionFolder;
 		public DateTime started = DateTime.Now;
 		public int lastActivityTick, lastHostWriteTick, lastKeyTick;
-		public int hostWriteCount, aidWriteCount, screenChanges, connectCount, connections, keyCount, hardErrors, softErrors;
+		public int hostWriteCount, aidWriteCount, prevReadCount, screenChanges, connectCount, connections, keyCount, hardErrors, softErrors;
 		public bool newSession = true, macroRequestReady, stopping;
 		public Screen3270 screen = new Screen3270();
 		public SimHost host;
@@ -179,6 +179,7 @@ namespace FVTermService
 			i.application = application;
 			i.user = User;
 			i.userLocation = userLocation;
+			i.cookieName = cookieName;
 			i.sessionType = sessionType;
 			i.options = options;
 			i.newSession = newSession;
@@ -210,6 +211,7 @@ namespace FVTermService
 			s.fields = screen.Fields();
 			s.cursorOffset = screen.cursor;
 			s.hostWriteCount = hostWriteCount;
+			s.prevReadCount = prevReadCount;
 			s.bellCount = screen.bellCount;
 			s.msgWaiting = false;
 			s.keyboardLocked = screen.locked;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using FVTermLink;
 
 namespace FVTermService
@@ -66,6 +67,9 @@ namespace FVTermService
 			session = null;
 			if (onHold)
 				return RC.RC_ONHOLD;
+			string host = string.IsNullOrEmpty(hostName) ? "default" : hostName;
+			if (!settings.Hosts.Split(',', ';').Any(h => string.Equals(h.Trim(), host, StringComparison.OrdinalIgnoreCase)))
+				return RC.RC_NOHOST;
 			if (slot == 0)
 				for (int i = 0; i < slots.Length && slot == 0; i++)
 					if (slots[i] == null)

@@ -26,7 +26,6 @@ namespace FVTermService
 		public string HostDataFolder;
 		public string AdminUser;
 		public string AdminPassword;
-		public int RefreshSeconds;
 		public Dictionary<string, int> PoolMax = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
 		public static Settings Load()
@@ -38,7 +37,6 @@ namespace FVTermService
 			s.AllocatedSessions = ReadInt(ServiceKey, "allocatedSessions", 10);
 			s.Recording = ReadString(ServiceKey, "Recording", "false").ToLower() == "true";
 			s.Hosts = ReadString(ServiceKey, "Hosts", "default");
-			s.RefreshSeconds = ReadInt(ServiceKey, "RefreshSeconds", 5);
 			string all = Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
 			if (string.IsNullOrEmpty(all))
 				all = Path.GetTempPath();

@@ -3,7 +3,7 @@
 // - ShellExecute starts the named program if it is there (mono for a .exe, the desktop's opener otherwise)
 //   and reports it missing otherwise.
 // - Services are the stand-in programs named by ImagePath under HKLM\SYSTEM\CurrentControlSet\Services\<name>
-//   (settings/registry/011-services.reg). A service is running while a mono process runs its program (found
+//   (settings/registry/011-taskbar.reg). A service is running while a mono process runs its program (found
 //   in /proc); start runs the program, stop sends it SIGTERM, and a custom control code is written to
 //   <name>.control beside the program, where the service program picks it up.
 using System;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -8,11 +9,11 @@ namespace Privitec.JalleBex
     public partial class CfgHelper
     {
         /// <summary>
-        /// Saves config, then writes its appSettings (added, changed and removed keys) into the web.config as it
-        /// was, the rest of the file unchanged. The macro manager's admin settings call it where they called
-        /// config.Save(ConfigurationSaveMode.Minimal): under Mono that save holds back the app restart and clears
-        /// the cached sections as it should, but writes the whole file anew from its merged sections (handlers and
-        /// controls dropped, invalid pages and roleManager entries added), after which the app no longer starts.
+        /// Writes config's appSettings (added, changed and removed keys) into the web.config as it was, the rest of
+        /// the file unchanged; the app restarts with it, as after any change of web.config. The macro manager's admin
+        /// settings call it where they called config.Save(ConfigurationSaveMode.Minimal): under Mono that save writes
+        /// the whole file anew from its merged sections (handlers and controls dropped, invalid pages and roleManager
+        /// entries added), after which the app no longer starts, and holds back the app's restart for some seconds.
         /// </summary>
         public static void SaveAppSettings(System.Configuration.Configuration config)
         {
@@ -29,8 +30,17 @@ namespace Privitec.JalleBex
             }
             foreach (KeyValueConfigurationElement item in config.AppSettings.Settings)
                 AddOrUpdateSetting(xappSettings, settings, item.Key, item.Value);
-            config.Save(ConfigurationSaveMode.Minimal);
-            xdoc.Save(config.FilePath);
+            SaveWebConfig(xdoc, config.FilePath);
+        }
+
+        /// <summary>
+        /// Writes xdoc as the web.config at path. Mono restarts the app at the first change of the file and ends the
+        /// old app's threads, the one that writes too: the file is written whole beside it, then put in its place.
+        /// </summary>
+        public static void SaveWebConfig(XDocument xdoc, string path)
+        {
+            xdoc.Save(path + ".new");
+            File.Replace(path + ".new", path, null);
         }
     }
 }

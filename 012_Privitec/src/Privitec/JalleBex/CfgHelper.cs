@@ -540,7 +540,7 @@ namespace Privitec.JalleBex
                     xsystemWebRT.SetAttributeValue("targetFramework", "4.5");
                 }
 
-                xdoc.Save(server.MapPath("~/web.config"));
+                SaveWebConfig(xdoc, server.MapPath("~/web.config"));
             }
             catch (Exception ex)
             {
@@ -571,7 +571,7 @@ namespace Privitec.JalleBex
             RegistryKey hostRK = Registry.LocalMachine.OpenSubKey("Software\\Privitec\\Viewer\\Settings\\Hosts");
 
             cfg.windowsSecurity = auth.Mode == AuthenticationMode.Windows;
-            string[] hostNames = hostRK == null ? new string[0] : hostRK.GetSubKeyNames(); // get all host entries added (none without the Hosts key)
+            string[] hostNames = hostRK.GetSubKeyNames(); // get all host entries added
             foreach (string hostName in hostNames)
             {
                 string key = hostName;
