@@ -59,8 +59,9 @@ namespace FVTermService
 
 		/// <summary>
 		/// Starts a new session on the simulated host in a free slot (slot 0 = the first free one):
-		/// RC_ONHOLD while the server is on hold, RC_TABLEFULL when no slot is free. Its key is
-		/// "&lt;slot&gt;_&lt;8 hex digits&gt;": the callers take the slot from the part before '_'.
+		/// RC_ONHOLD while the server is on hold, RC_NOHOST for a host not in Hosts, RC_TABLEFULL when no
+		/// slot is free. Its key is "&lt;slot&gt;_&lt;8 hex digits&gt;": the callers take the slot from the
+		/// part before '_'.
 		/// </summary>
 		public int Start(int slot, string hostName, string pool, string options, out Session session)
 		{
