@@ -16,8 +16,8 @@ namespace FVExtensions
         #region Static Methods
         static string GetMapKey(string hostName, string userID)
         {
-            // For example, host "web01" and user "bob" give the key "web01_bob".
-            return hostName + "_" + userID;
+            // For example, host "web01" and user "bob" give the key "5:web01_bob".
+            return (hostName ?? "").Length + ":" + hostName + "_" + userID;
         }
 
         public static FVFolderMapping MapUserToFolder(string hostName, string userID)
@@ -27,10 +27,13 @@ namespace FVExtensions
 
             // Only the first call for a host and user pair creates the mapping; later calls return
             // that same cached instance, so changes made to it carry over.
-            if(!maps.TryGetValue(key, out map))
+            lock (maps)
             {
-                map = new FVFolderMapping(hostName, userID);
-                maps.Add(key, map);
+                if(!maps.TryGetValue(key, out map))
+                {
+                    map = new FVFolderMapping(hostName, userID);
+                    maps.Add(key, map);
+                }
             }
             return map;
         }
