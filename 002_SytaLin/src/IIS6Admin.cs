@@ -245,7 +245,7 @@ namespace SytaLin
                 newEntry = null;                
 
             }
-            return true;
+            return newEntry != null;
         }
 
         private static string CheckASPNetFolder(FrameworkVersionEnum fwVersion) {
@@ -308,7 +308,8 @@ namespace SytaLin
                     RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full");
                     if (key != null) {
                         installVersion = (string)key.GetValue("Version", null);
-                        if (!installVersion.StartsWith("4.5")) installVersion = null;
+                        Version parsedInstallVersion;
+                        if (!Version.TryParse(installVersion, out parsedInstallVersion) || parsedInstallVersion < new Version(4, 5)) installVersion = null;
                     }
                     if (installVersion == null) {
                         s_FWBinFolder = null;
@@ -334,7 +335,8 @@ namespace SytaLin
                 throw new Exception(".NET Framework version " + frameworkVersion.ToString() + " has no compatible versions installed on this machine--please install this version or select a version that is installed");
             }
 
-            System.Collections.ArrayList a = (System.Collections.ArrayList)vdir.Properties["ScriptMaps"].Value;
+            System.Collections.ArrayList a = new ArrayList();
+            foreach (object o in vdir.Properties["ScriptMaps"]) a.Add(o);
             foreach (string s in extensions) {
                 bool found = false;
                 string toFind = s + ",";
@@ -348,6 +350,8 @@ namespace SytaLin
                     a.Add(toFind + aspNETFolder + @"\"+"aspnet_isapi.dll,1,GET,HEAD,POST,DEBUG");
                 }
             }
+            vdir.Properties["ScriptMaps"].Value = a.ToArray();
+            vdir.CommitChanges();
         }
         private static void VerifyASPNETFolders()
         {
