@@ -70,7 +70,10 @@ namespace SytaLin {
                 dsec["enabled"] = true;
                 var files = dsec.GetCollection("files");
                 var val = files.CreateElement("add");
-                val["value"] = "scterm.html";
+                val["value"] = defaultDoc;
+                var existing = files.FirstOrDefault(f => string.Equals(f["value"] as string, defaultDoc, StringComparison.OrdinalIgnoreCase));
+                if (existing != null)
+                    files.Remove(existing);
                 // The new entry goes first in the list so it is tried before any inherited default
                 // documents.
                 if (files.Count == 0)

@@ -177,7 +177,7 @@ namespace Microsoft.Web.Administration
         internal ConfigurationSection(XElement x) : base(x) { }
     }
 
-    public sealed class ConfigurationElementCollection : ConfigurationElement
+    public sealed class ConfigurationElementCollection : ConfigurationElement, IEnumerable<ConfigurationElement>
     {
         internal ConfigurationElementCollection(XElement x) : base(x) { }
 
@@ -199,5 +199,17 @@ namespace Microsoft.Web.Administration
             x.Elements().ElementAt(index).AddBeforeSelf(element.x);
             return element;
         }
+
+        public void Remove(ConfigurationElement element)
+        {
+            element.x.Remove();
+        }
+
+        public IEnumerator<ConfigurationElement> GetEnumerator()
+        {
+            return x.Elements().Select(e => new ConfigurationElement(e)).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 }
