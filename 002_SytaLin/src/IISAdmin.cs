@@ -524,10 +524,11 @@ namespace SytaLin
         {
             // parse into Enum
             FrameworkVersionEnum dotNetVersionEnum = FrameworkVersionEnum.Version_4__0;
-            // On a failed parse TryParse overwrites the initial value with 0, which is
-            // Version_1__1. So a null or unrecognised string takes the pre-4.0 branch below. A
+            // On a failed parse TryParse overwrites the initial value with 0, so the 4.0 default
+            // is restored for a null or unrecognised string. A
             // numeric string such as "9" parses to the member with that value.
-            Enum.TryParse<FrameworkVersionEnum>(frameworkVersion, out dotNetVersionEnum);
+            if (!Enum.TryParse<FrameworkVersionEnum>(frameworkVersion, out dotNetVersionEnum))
+                dotNetVersionEnum = FrameworkVersionEnum.Version_4__0;
 
             List<PoolInfo> poolInfoList = IISAdmin.AppPools;
 
