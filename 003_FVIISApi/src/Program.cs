@@ -1008,9 +1008,9 @@ namespace FVIISApi
                 if (appPoolUser == null)
                 {
                     if (UIInfo) System.Windows.Forms.MessageBox.Show("Pool User for " + appPool + " not found...");
-                    // If the pool user cannot be found, rights fall back to Everyone rather than
-                    // being skipped.
-                    appPoolUser = "Everyone";  //This case should not happen since the default pool always has user
+                    // If the pool user cannot be found, rights go to the IIS worker account rather
+                    // than Everyone.
+                    appPoolUser = IISAdmin.IIS7Available ? IUSRToken_User : NETWORK_SERVICE_User;  //This case should not happen since the default pool always has user
                 }
 
                 // Set access to Pool User account, SYSTEM, and IIS Process Account to appPath directory and subitems
