@@ -544,15 +544,8 @@ namespace OBVOZA
 
         private void btnAdd_Click(object sender, System.EventArgs e)
         {
-            // This runs before the name check, so in update mode the existing cluster is already
-            // removed by the time a duplicate name makes the method return.
-            if (asUpdate)
-            {
-                //delete the cluster from the topnode and the registry so we can re-add it back...
-                topNode.DeleteCluster(this.updatingCluster, this.originalName);
-            }
-            //validate the cluster name first
-            if (!FVReg.NewClusterNameOK(this.txtClusterName.Text))
+            //validate the cluster name first; an update that keeps its original name may reuse it
+            if (!(asUpdate && string.Equals(this.txtClusterName.Text, this.originalName, StringComparison.OrdinalIgnoreCase)) && !FVReg.NewClusterNameOK(this.txtClusterName.Text))
             {
                 System.Text.StringBuilder sb = new System.Text.StringBuilder ();
                 foreach (string s in FVReg.clusters.Keys)
@@ -563,6 +556,12 @@ namespace OBVOZA
                 }
                 MessageBox.Show("The Cluster Name " + txtClusterName.Text + " is a duplicate of an existing cluster name--please change the name.  Existing cluster names are: " + sb.ToString(), "Invalid Cluster Name");
                 return;
+            }
+            // This runs after the name check, so a rejected name leaves the existing cluster in place.
+            if (asUpdate)
+            {
+                //delete the cluster from the topnode and the registry so we can re-add it back...
+                topNode.DeleteCluster(this.updatingCluster, this.originalName);
             }
             //then add all the servers
             servers = new System.Collections.Generic.List<FVServer>();
