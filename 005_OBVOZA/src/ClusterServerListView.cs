@@ -254,7 +254,8 @@ namespace OBVOZA
 
         public virtual void Refresh()
         {
-            mtxView.WaitOne();
+            try { mtxView.WaitOne(); }
+            catch (AbandonedMutexException) { }
             try
             {
                 StartTotals();
@@ -331,7 +332,8 @@ namespace OBVOZA
         {
             int num = 0;
 
-            mtxView.WaitOne();
+            try { mtxView.WaitOne(); }
+            catch (AbandonedMutexException) { }
             SelectionData.BeginUpdates();
 
             try

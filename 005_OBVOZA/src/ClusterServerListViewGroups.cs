@@ -38,7 +38,8 @@ namespace OBVOZA
 
         public override void Refresh()
         {
-            mtxView.WaitOne();
+            try { mtxView.WaitOne(); }
+            catch (System.Threading.AbandonedMutexException) { }
             try
             {
                 Rebuild();
@@ -56,7 +57,8 @@ namespace OBVOZA
 
         public override void Sync()
         {
-            mtxView.WaitOne();
+            try { mtxView.WaitOne(); }
+            catch (System.Threading.AbandonedMutexException) { }
             try
             {
                 Rebuild();

@@ -200,7 +200,8 @@ namespace OBVOZA
   // Refresh
   public void Refresh()
   {
-   mtxView.WaitOne();
+   try { mtxView.WaitOne(); }
+   catch (AbandonedMutexException) { }
    try
     {
      SelectionData.BeginUpdates();
@@ -282,7 +283,8 @@ namespace OBVOZA
    if (!server.Sync())
     { StopTicker(); return; }
 
-   mtxView.WaitOne();
+   try { mtxView.WaitOne(); }
+   catch (AbandonedMutexException) { }
    try
     {
      SelectionData.BeginUpdates();

@@ -93,7 +93,8 @@ namespace OBVOZA
   
   public void Refresh()
   {
-   mtxView.WaitOne();
+   try { mtxView.WaitOne(); }
+   catch (AbandonedMutexException) { }
    try
     {
      // On failure the grid is emptied and polling stops, so the error box is not shown again every
