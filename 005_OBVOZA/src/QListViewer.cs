@@ -240,6 +240,8 @@ namespace OBVOZA
 
             if (refitToView)
             {
+                // Tile sizes may have changed, so the layout is redone on the next paint.
+                activeIconsPerRow = 0;
                 // The bitmaps and font are rebuilt at the new size before the redraw uses them.
                 if (this.SessionsStatus != null) { UpdateBitMaps(iconWidth, iconHeight, sessionIDFontSize); }
                 this.Refresh(); 
@@ -267,6 +269,7 @@ namespace OBVOZA
                 // A change in session count rebuilds every session and its bitmaps. Layout
                 // positions are lost until the next resize pass.
                 sessions = new QVSession[after.Length];
+                activeIconsPerRow = 0;
                 for (int i = 0; i < after.Length; i++) 
                 {
                     // Each character must be a digit 0-4, because the value indexes the five
@@ -497,7 +500,7 @@ namespace OBVOZA
         {
             if (sessions == null) { return null; }
             Size sessionSize = new Size(this.iconWidth, this.iconHeight);
-            for (int i = minPainted; i <= maxPainted; i++)
+            for (int i = minPainted; i <= Math.Min(maxPainted, sessions.Length - 1); i++)
             {
                 QVSession s = sessions[i];
                 if ((new Rectangle(s.upperLeft, sessionSize)).Contains(x, y)) { return s; }
