@@ -391,6 +391,8 @@ namespace OBVOZA
                     }
                 }
 
+                // Tips are placed in view coordinates, so the scroll shift is taken off first.
+                e.Graphics.ResetTransform();
                 foreach (QVToolTip tip in this.toolTipsActive) { tip.DrawSessionTipText(e); }
             }
             catch (System.Exception ex) { string err = ex.Message; }

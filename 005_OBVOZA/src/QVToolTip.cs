@@ -132,9 +132,9 @@ namespace OBVOZA
 
             VelriRen.RoundedBox.PaintBackground(e.Graphics,rect,Color.FromArgb(0xff,0xfa,0x94),Color.FromArgb(0xff,0xf4,0xc5),Color.Black,1);
 
-            // The pointer tip uses the unscrolled upperLeft.Y, unlike Position, which subtracts
+            // The pointer tip uses the scrolled upperLeft.Y, like Position, which subtracts
             // lastTop.
-            Point iconPtr = new Point(qvSession.upperLeft.X+parentViewer.iconWidth/2,qvSession.upperLeft.Y+parentViewer.iconHeight/2), 
+            Point iconPtr = new Point(qvSession.upperLeft.X+parentViewer.iconWidth/2,qvSession.upperLeft.Y-parentViewer.lastTop+parentViewer.iconHeight/2), 
                 p2,p3; 
 
             // The pointer's two base points sit on the tip corner nearest the icon, chosen by
