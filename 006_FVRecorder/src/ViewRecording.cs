@@ -91,12 +91,14 @@ namespace FVRecorder
  		
         public ViewRecording(Main parent, FVTermServer server, List<string> recordingNames, bool asAutoSelection)
         {
-            // In list mode the first recording is loaded without a re-sort; only the last one in
-            // the loop triggers it.
+            // In list mode the recordings are loaded without a re-sort; one re-sort follows the
+            // loop.
             init(parent, server, recordingNames[0], asAutoSelection, true);
 
             for (int i = 1; i < recordingNames.Count; i++)
-                GetRecording(recordingNames[i], true, i == (recordingNames.Count-1));
+                GetRecording(recordingNames[i], true, false);
+            if (recInfos.Count > 0)
+                ReSortAllRecScreens(true);
         }
 
         public ViewRecording(Main parent, FVTermServer server, string recordingName, bool asAutoSelection)
@@ -440,13 +442,14 @@ namespace FVRecorder
                 nextTop += height;
                 totalHeight += height;
             }
-            recScreens[recScreens.Count - 1].IsBottom = true;
+            if (recScreens.Count > 0)
+                recScreens[recScreens.Count - 1].IsBottom = true;
             if (totalHeight > 0)
                 screenHeight = (int)(totalHeight / pnlSessions.Controls.Count);
             else
                 screenHeight = 10;
             pnlSessions.ResumeLayout(true);
-            vScrollScreens.Maximum = nextTop - pnlSessions.Height; // forces smallest control to top
+            ReflowControls(); // recomputes the scroll range from the laid-out screens
             if (merge)
             {
                 if (rmh == null)
