@@ -35,13 +35,13 @@ namespace VelriRen
             if (text.StartsWith("Stuck"))
             {
                 stuckScreen = true;
-                // A "Stuck" text with no "..." gives -1 here, and Substring then throws; the
-                // header is the text before "..." and the body the text after it.
+                // A "Stuck" text with no "..." keeps the whole text as header and an empty body;
+                // otherwise the header is the text before "..." and the body the text after it.
                 i = text.IndexOf("...");
-                headerText = text.Substring(0, i);
+                headerText = i < 0 ? text : text.Substring(0, i);
                 // "/" gets a trailing space so long screen paths can wrap at each separator when
                 // the body is measured.
-                bodyText = text.Substring(i + 3).Replace("/", "/ ");
+                bodyText = i < 0 ? "" : text.Substring(i + 3).Replace("/", "/ ");
                 return;
             }
             // split full text into parts: one is a copy of the screen
@@ -57,10 +57,10 @@ namespace VelriRen
                 string[] parts;
                 foreach (string line in textParts)
                 {
-                    // Split on every ':', so a value holding a colon keeps only the part before
-                    // its second colon; a part with no colon yields no parts[1] and matches no
+                    // Split on the first ':' only, so a value holding a colon is kept whole; a
+                    // part with no colon yields no parts[1] and matches no
                     // case.
-                    parts = line.Trim().Split(':');
+                    parts = line.Trim().Split(new char[] { ':' }, 2);
                     switch (parts[0])
                     {
                         // The whole line is kept, label included, as the header text.
