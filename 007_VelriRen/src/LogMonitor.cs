@@ -210,9 +210,10 @@ namespace VelriRen
             {
                 line = sr.ReadLine();
                 // Tab-indented lines are field edits in the form "row,col,len=text". An untabbed
-                // line ends the block unless it is another Monitor line. An empty line throws at
-                // Substring.
-                if (line.Substring(0, 1) != "\t")
+                // line ends the block unless it is another Monitor line. Empty lines are skipped.
+                if (line.Length == 0)
+                    continue;
+                if (!line.StartsWith("\t"))
                 {
                     if (!char.IsDigit(line[0]))
                         return line;
@@ -229,8 +230,7 @@ namespace VelriRen
                         userChanges = new List<MonitorChange>();
                     string[] parts;
                     string[] xy;
-                    parts = line.Trim().Split('=');
-                    // The text is parts[1] only, so an '=' inside the edited text truncates it.
+                    parts = line.Trim().Split(new char[] { '=' }, 2);
                     xy = parts[0].Split(',');
                     userChanges.Add(new MonitorChange(int.Parse(xy[0]), int.Parse(xy[1]), int.Parse(xy[2]), parts[1]));
                 }
