@@ -445,13 +445,18 @@ namespace VelriRen
             }
             else
             {
-                // When only the after name wraps, afterScreenRect is left from an earlier layout.
+                // When only the before name wraps, both names share the line below the keys.
                 if (wrapBefore)
                 {
                     beforeScreenRect = new RectangleF(BodyRect.X + BodyRect.Width - beforeScreenSize.Width, HeaderRect.Y + keysScreenSize.Height, beforeScreenSize.Width, beforeScreenSize.Height);
                     if (wrapAfter)
                     {
                         afterScreenRect = new RectangleF(BodyRect.X + BodyRect.Width - afterScreenSize.Width, beforeScreenRect.Y + beforeScreenSize.Height, afterScreenSize.Width, afterScreenSize.Height);
+                    }
+                    else
+                    {
+                        afterScreenRect = new RectangleF(BodyRect.X + BodyRect.Width - afterScreenSize.Width, beforeScreenRect.Y, afterScreenSize.Width, afterScreenSize.Height);
+                        beforeScreenRect.X = afterScreenRect.X - headerGap - beforeScreenSize.Width;
                     }
                 }
                 else
@@ -494,7 +499,7 @@ namespace VelriRen
                 return nextLine;
             // Lines that do not start with a digit have no timestamp and are handed back to the
             // caller unparsed.
-            if (!char.IsDigit(nextLine[0]))
+            if (nextLine.Length == 0 || !char.IsDigit(nextLine[0]))
                 return nextLine;
 
             type=LogLine.ParseLogLine(nextLine, out timeStamp,out logLevel,out text);
