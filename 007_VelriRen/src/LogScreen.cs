@@ -167,8 +167,10 @@ namespace VelriRen
             while (!sr.EndOfStream)
             {
                 string line = sr.ReadLine();
-                // An empty line throws here; screen lines begin with a tab, and the first other
-                // line ends the screen and is handed back.
+                // Screen lines begin with a tab; empty lines are skipped, and the first other line
+                // ends the screen and is handed back.
+                if (line.Length == 0)
+                    continue;
                 if (line.Substring(0, 1) != "\t") // end of the screen;
                 {
                     return line;
