@@ -19,10 +19,9 @@ namespace VelriRen
         {
             string info = text.Trim();
             string[] parts = info.Split(' ');
-            // Takes the last word, but the number of characters kept comes from the second word's
-            // length minus 2. This assumes at least two words and a last word that is long enough;
-            // otherwise Substring throws.
-            handler = parts[parts.Length - 1].Substring(0, parts[1].Length - 2);
+            // Takes the last word and drops its final 2 characters. This assumes a last word that
+            // is long enough; otherwise Substring throws.
+            handler = parts[parts.Length - 1].Substring(0, parts[parts.Length - 1].Length - 2);
         }
 
         /// <summary>
