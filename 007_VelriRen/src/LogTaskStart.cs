@@ -118,10 +118,10 @@ namespace VelriRen
                 }
                 string nameValuePair = line.Trim(new char[] { ' ', '\t' });
                 // Splits on every '=', so only the text before the second '=' is kept as the
-                // value; a line with no '=' throws on pair[1], and a repeated name throws in
-                // Dictionary.Add.
+                // value; a line with no '=' gets an empty value, and a repeated name keeps its
+                // last value.
                 string[] pair = nameValuePair.Split(new char[] { '=' });
-                contextValues.Add(pair[0], pair[1]);
+                contextValues[pair[0]] = pair.Length > 1 ? pair[1] : "";
             }
             return null;
         }
