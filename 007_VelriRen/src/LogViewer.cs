@@ -136,7 +136,7 @@ namespace VelriRen {
 						searchArgs.searchOffset = i;
 						// BoxRect.Top is in content pixels. Dividing by scrollFactor turns it into
 						// slider units.
-						vScrollBar.Value = (int)(lines[i].BoxRect.Top / scrollFactor);
+						if (vScrollBar.Visible) vScrollBar.Value = (int)(lines[i].BoxRect.Top / scrollFactor);
 						Invalidate();
 						return true;
 					}
@@ -152,7 +152,7 @@ namespace VelriRen {
 		public void ScrollIntoView(string timeStampString) {
 			foreach (LogLine line in lines) {
 				if (line.timeStampString == timeStampString) {
-					vScrollBar.Value = (int)(line.BoxRect.Top / scrollFactor);
+					if (vScrollBar.Visible) vScrollBar.Value = (int)(line.BoxRect.Top / scrollFactor);
 					Invalidate();
 					break;
 				}
@@ -307,6 +307,10 @@ namespace VelriRen {
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e) {
+			if (!vScrollBar.Visible) {
+				base.OnKeyDown (e);
+				return;
+			}
 			if (e.KeyCode == Keys.Next) {
 				// Capped at Maximum - LargeChange so that the last page ends at the bottom of the
 				// content.
@@ -324,7 +328,7 @@ namespace VelriRen {
 		
 		protected override void OnMouseWheel(MouseEventArgs e) {
 			//Mouse wheel moves one page
-			if (lines == null) return;
+			if (lines == null || !vScrollBar.Visible) return;
 			if (e.Delta > 0) { //wheel is positive--move UP
 				if (vScrollBar.Value > 0) {
 					vScrollBar.Value = Math.Max(0, vScrollBar.Value - vScrollBar.LargeChange);
