@@ -225,6 +225,7 @@ namespace VelriRen
                 {
                     m_stateFontColor = value;
                     SetCfgColor("StateFontColor", value);
+                    CreateStateFont();
                 }
             }
         }
@@ -354,6 +355,7 @@ namespace VelriRen
                 {
                     m_headerFontColor = value;
                     SetCfgColor("HeaderFontColor", value);
+                    CreateHeaderFont();
                 }
             }
         }
@@ -439,6 +441,7 @@ namespace VelriRen
                 {
                     m_typeFontColor = value;
                     SetCfgColor("TypeFontColor", value);
+                    CreateTypeFont();
                 }
             }
         }
@@ -515,6 +518,7 @@ namespace VelriRen
                 {
                     m_bodyFontColor = value;
                     SetCfgColor("BodyFontColor", value);
+                    CreateBodyFont();
                 }
             }
         }
