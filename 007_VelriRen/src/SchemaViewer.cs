@@ -419,7 +419,7 @@ namespace VelriRen
             #endregion
 
             // Clearing magniScreen makes the running magnifier thread return at its next step.
-            if (activeClickType != ClickTypeEnum.ScreenMagnify && magniScreen != null)
+            if ((!overNavigation || activeClickType != ClickTypeEnum.ScreenMagnify) && magniScreen != null)
             {
                 magniScreen = null;
                 this.Invalidate();
