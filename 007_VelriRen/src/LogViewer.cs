@@ -44,16 +44,16 @@ namespace VelriRen {
 						// we need to use a smaller scroll height
 						vScrollBar.Maximum = maxScrollHeight; // the largest value we can see
 						// Maps content pixels onto the capped slider range. For example, with
-						// virtual height 100000 and Height 500: 99500 / 32267 ≈ 3.08 content
-						// pixels per scroll unit.
-						scrollFactor = (double)(m_virtualHeight - Height) / (double)(maxScrollHeight - Height); // adjust actual content to scrolling slider
+						// virtual height 100000: 100000 / 32767 ≈ 3.05 content pixels per scroll
+						// unit.
+						scrollFactor = (double)m_virtualHeight / (double)maxScrollHeight; // adjust actual content to scrolling slider
 					} else {
 						// we can use the full height
 						vScrollBar.Maximum = m_virtualHeight;
 						scrollFactor = 1D;
 					}
-					// One screen of content expressed in scroll units. In the example above, 500 /
-					// 3.08 gives about 162, and SmallChange is 162 / 25 = 6 (never below 1).
+					// One screen of content expressed in scroll units. In the example above, with Height
+					// 500, 500 / 3.05 gives about 163, and SmallChange is 163 / 25 = 6 (never below 1).
 					vScrollBar.LargeChange = (int)((double)realHeight / scrollFactor);
 					vScrollBar.SmallChange = Math.Max(1, (int)(vScrollBar.LargeChange / (double)25));
 					// Restores the same relative position after a resize or re-layout. scrollAt is

@@ -88,16 +88,16 @@ namespace VelriRen
                     if (maxScrollHeight < m_virtualHeight)
                     {
                         vScrollBar.Maximum = maxScrollHeight;
-                        // For example, 100000 px of content in a 418 px view gives (100000 - 418)
-                        // / (32767 - 418) ≈ 3.08 pixels per scroll unit.
-                        scrollFactor = (double)(m_virtualHeight - Height) / (double)(maxScrollHeight - Height);
+                        // For example, 100000 px of content in a 418 px view gives 100000
+                        // / 32767 ≈ 3.05 pixels per scroll unit.
+                        scrollFactor = (double)m_virtualHeight / (double)maxScrollHeight;
                     }
                     else
                     {
                         vScrollBar.Maximum = m_virtualHeight;
                         scrollFactor = 1.0;
                     }
-                    // A page in scroll units is about 135 with height 418 and factor 3.08. A line
+                    // A page in scroll units is about 137 with height 418 and factor 3.05. A line
                     // step is 1/25 of a page, at least 1.
                     vScrollBar.LargeChange = (Int32)((double)Height / scrollFactor);
                     vScrollBar.SmallChange = Math.Max(1, (Int32)((double)vScrollBar.LargeChange / 25.0));
@@ -182,7 +182,7 @@ namespace VelriRen
             {
                 if (vScrollBar.Value < vScrollBar.Maximum)
                 {
-                    vScrollBar.Value = Math.Min(vScrollBar.Maximum, vScrollBar.Value + vScrollBar.LargeChange);
+                    vScrollBar.Value = Math.Min(vScrollBar.Maximum - vScrollBar.LargeChange, vScrollBar.Value + vScrollBar.LargeChange);
                 }
             }
         }
