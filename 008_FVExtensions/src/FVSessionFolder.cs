@@ -81,10 +81,11 @@ namespace FVExtensions
 
         private static List<String> MapUserToFolder(string hostName, string userID, out Dictionary<string, string> reservedFolders, out string folderTitle)
         {
-            string mapKey = hostName + '-' + userID;
+            string mapKey = (hostName ?? "").Length + ":" + hostName + '-' + userID;
             ParsedFolderMaps maps = null;
 
             // See if we've already computed this user maps
+            lock (userFolderMaps)
             if ( !userFolderMaps.TryGetValue( mapKey, out maps))
             {
                 // Not Already there--see if we have a FVFolderMapping class
@@ -173,7 +174,8 @@ namespace FVExtensions
                     if (DotNetKey != null)
                     {
                         runTimePath = DotNetKey.GetValue("Version", null) as string;
-                        if (!runTimePath.StartsWith("4.5"))
+                        Version parsedRunTimeVersion;
+                        if (!Version.TryParse(runTimePath, out parsedRunTimeVersion) || parsedRunTimeVersion < new Version(4, 5))
                         {
                             runTimePath = null;
                         }
