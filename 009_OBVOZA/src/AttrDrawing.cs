@@ -268,7 +268,7 @@ namespace OBVOZA
             //
             if(fBrush != null)
                e.Graphics.FillRectangle(fBrush,
-                  x + 2, y,
+                  x, y,
                   charSize.Width * text.Length, charSize.Height);
             e.Graphics.DrawString(text, fontToUse, bBrush,
                x, y, fmt);
