@@ -266,7 +266,9 @@ namespace OBVOZA
         sb.Append(String.Format("<Field id=\"idScn\"><![CDATA[{0}]]></Field>", idScn));
         sb.Append(String.Format("<Field id=\"longDesc\"><![CDATA[{0}]]></Field>", comment));
         infoElem.InnerXml = sb.ToString();
-        this.SessionPostDoc(recDoc, "setrecinfo/" + recFileName + "/" + stepTimeStamp);
+        WebResponse resp = this.SessionPostDoc(recDoc, "setrecinfo/" + recFileName + "/" + stepTimeStamp);
+        if(resp != null)
+           resp.Close();
      //
      }
      //------------
