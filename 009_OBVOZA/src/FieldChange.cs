@@ -37,7 +37,7 @@ namespace OBVOZA
                     string[] fieldPart = split[c].Split(',');
                     // Each field line has the form "row,col,len=value", for example
                     // "3,10,5=HELLO".
-                    string[] values = fieldPart[2].Split('=');
+                    string[] values = fieldPart[2].Split(new char[] { '=' }, 2);
                     FieldChange field = new FieldChange(
                         int.Parse(fieldPart[0]), int.Parse(fieldPart[1]), int.Parse(values[0]), values[1]);
                     list.Add(field);
