@@ -1219,6 +1219,8 @@ namespace RennoRia
                     string status = null;
                     string activeState = "active";
                     bool bUpdateTriggered = false;
+                    // Read once, so this wait keeps its connection if the field is cleared meanwhile.
+                    HostConnection oConn = this.oConn;
 
                     try
                     {
