@@ -23,7 +23,7 @@ namespace FVTaskBar
         {
             // The stored flags are read once, when the type is first used; if the settings key is
             // absent they stay 0, and if the key exists but the value is absent they become 3.
-            using (RegistryKey key = PrivitecRootKey.OpenSubKey(@"Viewer\Settings"))
+            using (RegistryKey key = PrivitecRootKey?.OpenSubKey(@"Viewer\Settings"))
             {
                 if (key != null)
                     autoStartFlags = (int)key.GetValue(autoTrayIconName, 3);
@@ -59,7 +59,7 @@ namespace FVTaskBar
 
                     // The opened root key is cached for the life of the process and never closed;
                     // every property below reads through it, so a missing Privitec key makes them
-                    // all fail rather than fall back to defaults.
+                    // fall back to defaults.
                     s_privitecRootKey = localMachine.OpenSubKey("Privitec");
                 }
                 return s_privitecRootKey;
@@ -74,7 +74,7 @@ namespace FVTaskBar
         {
             get
             {
-                using (RegistryKey key = PrivitecRootKey.OpenSubKey(@"Viewer\Settings"))
+                using (RegistryKey key = PrivitecRootKey?.OpenSubKey(@"Viewer\Settings"))
                 {
                     if (key == null)
                         return defaultProgDir;
@@ -89,7 +89,7 @@ namespace FVTaskBar
         {
             get
             {
-                using (RegistryKey key = PrivitecRootKey.OpenSubKey(@"Viewer\Settings"))
+                using (RegistryKey key = PrivitecRootKey?.OpenSubKey(@"Viewer\Settings"))
                 {
                     if (key == null)
                         return defaultDataDir;
@@ -122,7 +122,7 @@ namespace FVTaskBar
         {
             get
             {
-                using (RegistryKey key = PrivitecRootKey.OpenSubKey(@"Screen Simulator"))
+                using (RegistryKey key = PrivitecRootKey?.OpenSubKey(@"Screen Simulator"))
                 {
                     if (key == null)
                         return defaultActiveScript;
@@ -133,7 +133,7 @@ namespace FVTaskBar
             {
                 // Opened writable; when the Screen Simulator key does not exist, the assignment is
                 // silently dropped.
-                using (RegistryKey key = PrivitecRootKey.OpenSubKey(@"Screen Simulator", true))
+                using (RegistryKey key = PrivitecRootKey?.OpenSubKey(@"Screen Simulator", true))
                 {
                     if (key != null)
                         key.SetValue("ActiveScript", value, RegistryValueKind.String);
@@ -145,7 +145,7 @@ namespace FVTaskBar
         {
             get
             {
-                using (RegistryKey key = PrivitecRootKey.OpenSubKey(@"Screen Simulator"))
+                using (RegistryKey key = PrivitecRootKey?.OpenSubKey(@"Screen Simulator"))
                 {
                     if (key == null)
                         return defaultLogName;
@@ -181,14 +181,13 @@ namespace FVTaskBar
             }
             try
             {
-                // DeleteValue throws when the value does not exist, so clearing an entry that was
-                // never set ends in the catch and returns false.
+                // Clearing an entry that was never set is not an error; the flags are still stored.
                 if (autoStartFlags == 0)
-                    winKey.DeleteValue(ControlRunKeyName);
+                    winKey.DeleteValue(ControlRunKeyName, false);
                 else winKey.SetValue(ControlRunKeyName, PrivitecRootFolder + @"bin\SCControl.exe");
                 // The Run entry is changed before the flags are stored; if the settings key cannot
                 // be opened for writing, the Run change stays and the method returns false.
-                using (RegistryKey privitecKey = PrivitecRootKey.OpenSubKey(@"Viewer\Settings", true))
+                using (RegistryKey privitecKey = PrivitecRootKey?.OpenSubKey(@"Viewer\Settings", true))
                 {
                     privitecKey.SetValue(autoTrayIconName, autoStartFlags, RegistryValueKind.DWord);
                 }
