@@ -23,7 +23,7 @@ public class ADHelper
     {
         try
         {
-            Domain domain = Domain.GetComputerDomain();
+            activeDomain = Domain.GetComputerDomain();
         }
         catch (Exception)
         {
