@@ -29,11 +29,11 @@ namespace FVPrinting {
     public override void StartPrinting() { }
 
     public override void Write(string text) {
-      sb.Append(text);
+      sb.Append(System.Net.WebUtility.HtmlEncode(text));
     }
 
     public override void WriteLine(string text) {
-      sb.Append(text);
+      sb.Append(System.Net.WebUtility.HtmlEncode(text));
       EndLine();
     }
 
