@@ -156,8 +156,8 @@ namespace JalleBex
                 response.ClearHeaders();
                 response.StatusCode = 500;
                 response.ContentType = "text/plain";
-                response.StatusDescription = "Exception handling print request: " + ex.Message;
-                response.Write(ex.ToString());
+                response.StatusDescription = "Exception handling print request";
+                response.Write("An error occurred while handling the print request.");
             }
 
         }
