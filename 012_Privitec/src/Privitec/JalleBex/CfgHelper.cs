@@ -716,7 +716,8 @@ namespace Privitec.JalleBex
                         if (rk != null)
                         {
                             netVersion = (string)rk.GetValue("Version", null);
-                            if (!netVersion.StartsWith("4.5"))
+                            Version parsedNetVersion;
+                            if (!Version.TryParse(netVersion, out parsedNetVersion) || parsedNetVersion < new Version(4, 5))
                                 netVersion = null;
                         }
                     }
