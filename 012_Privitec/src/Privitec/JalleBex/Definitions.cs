@@ -282,7 +282,7 @@ namespace Privitec.JalleBex
                             + ScnData.GetScnDefError + ")";
                     break;
             }
-            valid = uidScreen != null && uidGetter != null && uidOKs != null && uidBads != null;
+            valid = uidScreen != null && uidGetter != null && uidOKs != null && uidOKs.Count > 0 && uidBads != null && uidBads.Count > 0;
         }
 
 
@@ -792,8 +792,8 @@ namespace ZendeTia
         {
             get { return m_text; }
             set {
-                // Any real change of text sets the changed flag, including the initial value set
-                // in the constructor.
+                // Any real change of text sets the changed flag. The initial value set in the
+                // constructor does not.
                 if (m_text != value)
                 {
                     m_changed = true;
@@ -819,7 +819,7 @@ namespace ZendeTia
         {
             this.label = label;
             this.name = name == null ? GetNextNoName() : name;
-            this.text = text;
+            this.m_text = text;
             this.description = description;
             this.inputType = inputType;
             this.options = options;
@@ -886,8 +886,8 @@ namespace ZendeTia
         {
             StringBuilder sb = new StringBuilder();
             // The name is written without JSON escaping, unlike the other values.
-            sb.Append("{\"name\":\"" + name + "\",");
-            if (label != null) sb.Append("\"label\":\"" + HttpUtility.JavaScriptStringEncode(label) + "\"");
+            sb.Append("{\"name\":\"" + name + "\"");
+            if (label != null) sb.Append(",\"label\":\"" + HttpUtility.JavaScriptStringEncode(label) + "\"");
             if (!string.IsNullOrEmpty(text)) sb.Append(",\"val\":\"" + HttpUtility.JavaScriptStringEncode(text) + "\"");
             if (description != null) sb.Append(",\"desc\":\"" + HttpUtility.JavaScriptStringEncode(description) + "\"");
             sb.Append(",\"type\":\"" + inputType.ToString() + "\"");
@@ -938,7 +938,7 @@ namespace ZendeTia
             {
                 MacroFormControl c = de.Value as MacroFormControl;
                 if (c != null)
-                    sb.Append("\"ctl\":\"" + c.getJson());
+                    sb.Append("\"ctl\":" + c.getJson());
             }
         }
 
