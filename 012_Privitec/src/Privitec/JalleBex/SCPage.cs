@@ -395,7 +395,8 @@ namespace Privitec.JalleBex
 											+ "Entries and any entry key are ignored...\\n\\nCurrent screen displayed...');</script>");
 								}
 								// Submit the Enter to the Emulator
-								Enter(aidKey);
+								else
+									Enter(aidKey);
 							}
 						}
 					}
