@@ -518,8 +518,10 @@ namespace Privitec.JalleBex
                             string[] keys = currentSessions.Split(new char[] { '|' });
                             foreach (string aKey in keys)
                             {
+                                if (aKey == "." || aKey == "..")
+                                    continue;
                                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(
-                                    string.Format("http://{0}/verify/{1}/{2}", address, aKey, (activeSessionsServerOnly || forceClosed) ? "close" : "keep"));
+                                    string.Format("http://{0}/verify/{1}/{2}", address, Uri.EscapeDataString(aKey), (activeSessionsServerOnly || forceClosed) ? "close" : "keep"));
                                 request.Timeout = 2000;         // mseconds max to wait for an active sessions response...
                                 if (pwd != null)
                                     request.Headers["Authorization"] = "Basic " + pwd;
