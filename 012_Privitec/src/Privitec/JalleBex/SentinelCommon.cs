@@ -125,6 +125,7 @@ namespace Privitec.JalleBex
                     else if (trimmedOfBlanks.StartsWith("[") && trimmedOfBlanks.EndsWith("]"))
                     {
                         string[] sections = new string[1];
+                        sections[0] = trimmedOfBlanks;
                         result.Add(sections);
                     }
                     else
