@@ -14,9 +14,9 @@ public class WinUserInfo
 
     internal static string GetKey(string hostName, string userName)
     {
-        // Keys join the two names with "_", so an underscore inside a name can make two different
-        // pairs share a key; for example a_b plus c and a plus b_c both give "a_b_c".
-        return hostName + "_" + userName;
+        // Keys prefix the host name with its length before joining the two names with "_", so an
+        // underscore inside a name cannot make two different pairs share a key.
+        return (hostName ?? "").Length + ":" + hostName + "_" + userName;
     }
 
     public static void CleanUser(string hostName, string userName)
