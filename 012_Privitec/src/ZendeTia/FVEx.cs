@@ -16,10 +16,9 @@ namespace ZendeTia
         {
             get
             {
-                // Keys are 1-based (1 is the active session, then Count+1 for each open). The
-                // Count check compares against the key, so the highest key fails this test and the
-                // lookup can throw for missing keys.
-                if (sessions != null && sessions.Count > index)
+                // Keys are 1-based (1 is the active session, then Count+1 for each open). A key
+                // that is not present returns null.
+                if (sessions != null && sessions.ContainsKey(index))
                 {
                     this.activeSession = index;
                     return sessions[index];
@@ -80,11 +79,11 @@ namespace ZendeTia
 
         public FVExSession JumpNext()
         {
-            // Index 0 is used here, but keys start at 1.
+            // Keys start at 1.
             if (sessions.Count == 1)
-                return sessions[0];
-            if (this.activeSession == (sessions.Count - 1))
-                this.activeSession = 0;
+                return sessions[1];
+            if (this.activeSession == sessions.Count)
+                this.activeSession = 1;
             else
                 this.activeSession++;
             return sessions[activeSession];
