@@ -116,11 +116,17 @@ namespace ZendeTia {
         public static void CopyMacrosToList(string hostName, StringBuilder sb, WinUserInfo userInfo, string userID) {
             string userFolder = hostName + "_" + userID.Replace("/", "_").ToLower();
             int iStart = hostName.Length+1; // strips off host name and "_"
+            List<string> macroFolders = new List<string>();
+            macroFolders.Add(hostName + "_" + pubFolderName);
+            if (userInfo != null) {
+                foreach (string groupName in userInfo.folders)
+                    macroFolders.Add(hostName + "_" + groupName);
+            }
             foreach (KeyValuePair<string, Dictionary<string,ServerMacroAsm>> kv in serverMacros)
-                if (kv.Key.StartsWith(hostName + "_")) {
+                if (kv.Key.StartsWith(hostName + "_") &&
+                        (macroFolders.Contains(kv.Key) || kv.Key.ToLower() == userFolder)) {
                     // A macro counts as private ("pub":false) only when its folder key equals this
-                    // user's folder. Every other folder under the host, including other users'
-                    // folders, is reported as public.
+                    // user's folder. Every other listed folder is reported as public.
                     string bPub = kv.Key.ToLower() == userFolder ? "false" : "true";
                 foreach (KeyValuePair<string, ServerMacroAsm> sma in kv.Value) {
                     ServerMacroAsm asm = sma.Value;
@@ -413,6 +419,7 @@ namespace ZendeTia {
                 // On a failed construction the slot is cleared so that a later StartMacro is not
                 // rejected as "already started".
                 sessionHosts[sessionIndex] = null;
+                serverHost.ReleaseSession();
                 return MacroStatusEnum.error;
             }
                 return serverHost.start();
