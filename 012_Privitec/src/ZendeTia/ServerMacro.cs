@@ -505,10 +505,11 @@ namespace ZendeTia
                     }
                     else
                     {
+                        macFileInfo = new MacroFileTracker(rawPath, Path.GetTempFileName(), true);
                     }
-                    // On the writeOnly branch macFileInfo stays null and nothing is uploaded.
+                    // On the writeOnly branch nothing is uploaded; a local temporary file stands in for rawPath.
                     trackedFiles.Add(rawPath, macFileInfo);
-                    return xferReceiveFile;
+                    return macFileInfo.fileLocalPath;
                 }
             }
         }
