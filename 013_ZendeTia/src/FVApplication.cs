@@ -206,8 +206,8 @@ namespace ZendeTia
                 {
                     if (atRow == ReflectionServerMacro.rcAnyRow)
                     {
-                        // Row scanning starts at 1 and stops before screenRowSize.
-                        for (int i = 1; i < oScreen.screenRowSize; i++)
+                        // Row scanning starts at 1 and ends at screenRowSize.
+                        for (int i = 1; i <= oScreen.screenRowSize; i++)
                         {
                             if (atColumn != ReflectionServerMacro.rcAnyCol)
                             {
@@ -220,6 +220,10 @@ namespace ZendeTia
                                 if (oScreen.getTextFull(i, 1, oScreen.screenColSize).Contains(text)) return;
                             }
                         }
+                    }
+                    else
+                    {
+                        if (oScreen.getTextFull(atRow, 1, oScreen.screenColSize).Contains(text)) return;
                     }
                 }
                 // Waits for a screen change or until the remaining time runs out, then checks
