@@ -813,7 +813,7 @@ namespace ValvoRa
     }
 
 		public void load(string fileName, [MarshalAs(UnmanagedType.U1)]bool monitorChanges) {
-			load(fileName, true, false);
+			load(fileName, monitorChanges, false);
 		}
 
 		/// <summary>
