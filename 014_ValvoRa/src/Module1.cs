@@ -456,9 +456,9 @@ internal partial class Module1
 		}
 		// COM is initialized here and released again at the end of this same call, so the native
 		// setup steps run inside one balanced CoInitialize/CoUninitialize pair on the calling
-		// thread. A change that adds an early return below this line must still reach
-		// CoUninitialize.
-		CoInitialize(null);
+		// thread, released only when CoInitialize succeeded. A change that adds an early return
+		// below this line must still reach CoUninitialize.
+		int coResult = CoInitialize(null);
 		// The one-time setup is gated on initLevel rather than on the requested level. Once any
 		// call has finished, this block is skipped, and later calls only redo the connect step.
 		if (initLevel < 1)
@@ -501,7 +501,7 @@ internal partial class Module1
 		// move down. A level 1 call made after a level 2 call lowers it to 1, and a later level 2
 		// call with a nonzero status will then connect again.
 		initLevel = level;
-		CoUninitialize();
+		if (coResult >= 0) CoUninitialize();
 		return ok;
 	}
 }

@@ -354,7 +354,7 @@ unsafe internal partial class Module1 {
 		// COM is initialized for the length of this call only and released before returning. The
 		// setup and connect steps below run inside that window, whatever the result of
 		// CoInitialize.
-		Module1.CoInitialize(null);
+		global::System.Int32 coResult = Module1.CoInitialize(null);
 		// The one-time setup runs only while initLevel is below 1. A later call for level 2 skips
 		// it and only connects.
 		if (((System.Int32)initLevel < (System.Int32)1)) {
@@ -383,9 +383,10 @@ unsafe internal partial class Module1 {
 		// initLevel is set to the requested level even when the connect failed. A later call with
 		// a nonzero ok and the same level therefore skips the connect.
 		initLevel = (System.Int32)level;
-		// This balances the CoInitialize above. It runs on every path that got past the early
-		// return.
-		Module1.CoUninitialize();
+		// This balances the CoInitialize above. It runs only when that CoInitialize succeeded.
+		if (((System.Int32)coResult >= (System.Int32)0)) {
+			Module1.CoUninitialize();
+		}
 		return (System.Int32)ok;
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
