@@ -71,6 +71,7 @@ namespace Privitec.SessionManager {
 			// not poked and abandoned keys are not freed.
 			if (timeoutMinutes > 0) {
 				pokeThread = new Thread(new ThreadStart(PokeThread));
+				pokeThread.IsBackground = true;
 				pokeThread.Start();
 			}
 		}
@@ -106,7 +107,7 @@ namespace Privitec.SessionManager {
 			int srcActive;
             int srcAlloc;
 
-			while (true) {
+			while (!shuttingDown) {
 				Thread.Sleep(timeoutMinutes * 60000);
 
 				HostConnection oHost = null;
