@@ -232,6 +232,7 @@ namespace Privitec.SessionManager {
 							oHost.disconnect(DISCONNECT.RELEASE);
 						} catch (Exception e) {
 							oHost.logText("FSCPool", "FSC Session Manager EXPAND thread...HostConnection Exception: " + e.Message);
+							break;
 						}
 						// Retaken before the loop test; if this times out, the loop ends and the
 						// finally has nothing to release.
