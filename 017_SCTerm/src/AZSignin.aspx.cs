@@ -19,7 +19,13 @@ public partial class AZSignin : System.Web.UI.Page
 	static AZSignin()
 	{
 		Assembly asm = null;
-		asm = Assembly.Load("FVSessionFolder");
+		try
+		{
+			asm = Assembly.Load("FVSessionFolder");
+		}
+		catch (System.IO.FileNotFoundException)
+		{
+		}
 		if (asm != null)
 		{
 			Type sOnType = asm.GetType("FVExtensions.AZAdSignon");
