@@ -318,7 +318,7 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
                 admins = "|" + admins;
             }
         }
-        winSecAdmins[hostName] = admins;
+        winSecAdmins[hostName] = admins.ToLower();
         SetWinCfgInfo(hostName, "admins", admins);
         return "ok";
     }
@@ -328,7 +328,8 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
         System.Configuration.Configuration config = WebConfigurationManager.OpenWebConfiguration(HttpContext.Current.Request.ApplicationPath);
         string cfgName = macroWinSecPrefix + hostName;
         KeyValueConfigurationElement item = config.AppSettings.Settings[cfgName];
-        Dictionary<string, string> list = ParseSemiList(item.Value);
+        Dictionary<string, string> list = item == null ? null : ParseSemiList(item.Value);
+        if (list == null) return false;
         StringBuilder newSb = new StringBuilder();
         foreach (KeyValuePair<string, string> pair in list)
         {
@@ -340,6 +341,10 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
             {
                 newSb.Append(pair.Key + ":" + pair.Value + ";");
             }
+        }
+        if (!list.ContainsKey(name))
+        {
+            newSb.Append(name + ":" + setting + ";");
         }
         config.AppSettings.Settings.Remove(cfgName);
         config.AppSettings.Settings.Add(cfgName, newSb.ToString());
@@ -422,7 +427,7 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
         config.AppSettings.Settings.Remove(cfgName);
         config.AppSettings.Settings.Add(cfgName, authors.Replace('/', '\\'));
         CfgHelper.SaveAppSettings(config);
-        macroAuthors[hostName] = authors;
+        macroAuthors[hostName] = authors.Replace('/', '\\');
         return "ok";
     }
 
@@ -880,14 +885,13 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
     {
         try
         {
-            string folderName = string.IsNullOrEmpty(folder) ? "" : "\\" + folder;
             StringBuilder sb = new StringBuilder();
             string appPath = HttpContext.Current.Request.ApplicationPath;
 
             string fullPath = HttpContext.Current.Request.MapPath(appPath);
             if (!fullPath.EndsWith("\\")) fullPath = fullPath + "\\";
 
-            DirectoryInfo dir = new DirectoryInfo(fullPath + "Macros\\PlugIns\\templates" + folderName);
+            DirectoryInfo dir = new DirectoryInfo(string.IsNullOrEmpty(folder) ? fullPath + "Macros\\PlugIns\\templates" : PathInFolder(fullPath + "Macros\\PlugIns\\templates", folder));
             FileInfo[] fiList = dir.GetFiles("*.*");
             CopyFilesToList(fiList, sb, true, null, null);
             return "{\"status\":\"ok\",\"files\":[" + sb.ToString() + "]}";
