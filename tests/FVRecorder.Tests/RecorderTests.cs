@@ -98,6 +98,30 @@ namespace FVRecorder.Tests
         }
 
         [Fact]
+        public void MergedRecordingsAreShownWhenTheLastOneFailsToLoad()
+        {
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 300 };
+            closer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    f.Close();
+            };
+            closer.Start();
+            ViewRecording vr = new ViewRecording(rec.main, rec.main.server, new List<string> { rec.recName, "nosuch" }, false);
+            closer.Stop();
+            Assert.NotEmpty(vr.Controls.Find("pnlSessions", true).Single().Controls);
+        }
+
+        [Fact]
+        public void TypedValuesKeepAnEqualsSign()
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<Line>1 changes=[enter]\n3,10,5=A=B</Line>");
+            string aid;
+            Assert.Equal("A=B", FieldChange.FromXmlLine(doc.DocumentElement, out aid).Single().value);
+        }
+
+        [Fact]
         public void MissingRecordingGetsTheCodesMessage()
         {
             List<string> seen = new List<string>();

@@ -132,6 +132,7 @@ namespace OBVOZA.SnapIn.Tests
                     form.Controls["txtClusterName"].Text = "cluster1";
                     ((Button)form.Controls["btnAdd"]).PerformClick();
                     Assert.Equal(new[] { "Invalid Cluster Name" }, captions);
+                    Assert.True(new OBVOZAReg().clusters.ContainsKey("Update1"));
                     form.Controls["txtClusterName"].Text = "Update2";
                     ((Button)form.Controls["btnAdd"]).PerformClick();
                 }
@@ -195,6 +196,20 @@ namespace OBVOZA.SnapIn.Tests
             // Signed on: idle (2) or active (3); a slot without a session: 0.
             Assert.InRange(states[service.Sessions["ALICE"] - 1], '2', '3');
             Assert.Contains('0', states);
+        }
+
+        [Fact]
+        public void TilesAreHitTestedSafelyAfterTheSessionCountShrinks()
+        {
+            using (QListViewer tiles = new QListViewer { Width = 400, Height = 300 })
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(400, 300))
+            {
+                tiles.SessionsStatus = "0000000000";
+                tiles.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, 400, 300));
+                tiles.SessionsStatus = "00";
+                typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(tiles, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 390, 290, 0) });
+            }
         }
 
         [Fact]

@@ -132,6 +132,10 @@ namespace FVTaskBar.Tests
                 Tray.Click(tray.Control, "displayThisIconAtStartupToolStripMenuItem");
                 Assert.Equal(2, Value(settings, "AutoTrayIcon"));
                 Assert.NotNull(Value(run, "SCControl"));
+                using (Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run, true))
+                    k.DeleteValue("SCControl");
+                Tray.Click(tray.Control, "displayThisIconAtStartupToolStripMenuItem");
+                Assert.Equal(0, Value(settings, "AutoTrayIcon"));   // turned off though the Run entry was already gone
                 Tray.Click(tray.Sim, "displayAtStartupToolStripMenuItem");
             }
         }

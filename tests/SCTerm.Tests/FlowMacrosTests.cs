@@ -153,6 +153,7 @@ namespace SCTerm.Tests
 				Assert.Equal("{\"status\":\"ok\",\"Authors\":\"|dom/bob|\"}", Action("action=getauthorinfo&sessionKey=" + key));
 				Assert.Equal("{\"status\":\"ok\",\"Admins\":\"|dom/alice|\"}", Action("action=getadmininfo&sessionKey=" + key));
 				Save("action=setadmininfo&" + q + "&admins=" + Uri.EscapeDataString("dom/alice|dom/carol"));
+				Assert.StartsWith("Host Logon Definitions have problems", Action("action=setlogoninfo&" + q, "findWhen", "@1,2='NO SUCH SCREEN'", "idAt", "@6,20,8", "OKWhen", "MAIN MENU", "BadWhen", "@1,2='NO SUCH SCREEN'"));
 				Save("action=setlogoninfo&" + q, "findWhen", "@1,2='NO SUCH SCREEN'", "idAt", "@6,20,8", "OKWhen", "@1,2='MAIN MENU'", "BadWhen", "@1,2='NO SUCH SCREEN'");
 				Assert.Equal("{\"status\":\"ok\",\"FindWhen\":\"@1,2='NO SUCH SCREEN';\",\"ReadAt\":\"@6,20,8\",\"OKWhen\":[\"@1,2='MAIN MENU';\"],\"BadWhen\":[\"@1,2='NO SUCH SCREEN';\"]}",
 					Action("action=getlogoninfo&sessionKey=" + key));

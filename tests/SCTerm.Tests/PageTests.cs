@@ -182,9 +182,11 @@ namespace SCTerm.Tests
 			string page = Send("SCTerm/default.aspx");
 			Assert.Contains("SIGN ON", page);
 			string key = Hidden(page)["SC_K"];
+			string signOn = page;
 			page = PassThru(page, "[enter]", 424, "tester");        // the user ID
 			Assert.Contains("MAIN MENU", page);
 			Assert.Equal(key, Hidden(page)["SC_K"]);
+			Assert.Contains("MAIN MENU", PassThru(signOn, "[pf3]", 424, ""));   // a key from a page behind the host is ignored
 			page = PassThru(page, "[enter]", 822, "1");             // the menu's option
 			Assert.Contains("TEXT ===>", page);                         // the inquiry screen
 			Assert.Equal(key, Hidden(page)["SC_K"]);

@@ -102,6 +102,29 @@ namespace VelriRen.Tests
         }
 
         [Fact]
+        public void ParseLogFile_TakesBlankLinesAndEntriesWithoutTheirUsualParts()
+        {
+            string path = WriteLog("VelriRen-odd.log",
+                "09:15:00:000 [1] TaskStart      Inquiry Start",
+                "\tUserID",
+                "09:15:00:100 [2] Execute        StateHandler x doLogin()",
+                "09:15:00:150 [1] AdminAlert     Stuck on screen A",
+                "09:15:00:200 [4] NextScreen     Keys=[enter]",
+                "09:15:00:200 [4] Monitor        FieldChanges",
+                "\t1,2,3=a=b",
+                "",
+                "09:15:00:200 [4] Before         Screen: A (1-1); OriginOffset:0; Cursor:1,1",
+                "\t   1234567890",
+                "\t 1 first line",
+                "",
+                "09:15:10:000 [4] After          Screen: B (2-2); OriginOffset:0; Cursor:1,1",
+                "\t   1234567890",
+                "\t 1 second    ");
+            List<LogLine> lines = LogLine.ParseLogFile(path, new LogViewerOptions(), true);
+            Assert.Equal(new[] { "TaskStart", "StateHandler", "AdminAlert", "NextScreen" }, lines.Select(l => l.type));
+        }
+
+        [Fact]
         public void FindWorkItems_ExceptionsAboutTheMonitorAndDelaysAtTheLimitAreNoIssues()
         {
             string path = WriteLog("VelriRen-rules.log",
