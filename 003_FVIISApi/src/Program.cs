@@ -103,7 +103,7 @@ namespace FVIISApi
                 Environment.ExitCode = result;
                 return result;
             }
-            Application.Run(new Form1());
+            Application.Run(new SetupForm());
             return 1;
         }
 

@@ -162,7 +162,7 @@ namespace FVIISApi.Tests
         public void FormQueriesAndCreatesTheFolder()
         {
             string appPath = Query();
-            using (Form1 form = new Form1())
+            using (SetupForm form = new SetupForm())
             {
                 form.Show();
                 Button[] buttons = form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().ToArray();

@@ -10,12 +10,12 @@ namespace FVIISApi
     /// (query, create the folder, set up IIS, set folder access) and shows the FVTermInfo settings
     /// they read and write.
     /// </summary>
-    public class Form1 : Form
+    public class SetupForm : Form
     {
         private TextBox txtInfo;
         private Label lblResult;
 
-        public Form1()
+        public SetupForm()
         {
             Text = "FVTerm Internet Information Services Setup";
             ClientSize = new Size(520, 260);
