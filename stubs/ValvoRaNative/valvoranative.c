@@ -5,7 +5,7 @@
  * ScreenDefControl uses to fill it), the per-connection context and StripPCH; plus CoInitialize and
  * CoUninitialize, which ValvoRa.dll.config maps here from ole32. The terminal sessions themselves live in
  * the emulation service stand-in (stubs/FVTermService), reached from managed code (stubs/FVTermLink).
- * Built with gcc by 014_ValvoRa/ValvoRa.csproj into libvalvoranative.so beside ValvoRa.dll.
+ * Built with gcc by ValvoRa/ValvoRa.csproj into libvalvoranative.so beside ValvoRa.dll.
  */
 #include <stdlib.h>
 #include <string.h>
