@@ -96,8 +96,7 @@ namespace SytaLin {
                 var a = site.Applications["/" + appName];
                 // Only the first virtual directory is read; an application without one throws and
                 // this returns null.
-                var res = a.VirtualDirectories[0].PhysicalPath;
-                return res;
+                return a.VirtualDirectories[0].PhysicalPath;
             } catch (Exception fault) {
                 IISAdmin.LogException("GetAppLocation for " + siteName + ":" + appName, fault);
                 return null;

@@ -230,8 +230,7 @@ namespace VelriRen
             //first line has screen name and options
             alertScreen = new LogScreen(false, timeStamp, text);
 
-            string line = alertScreen.ReadLines(sr);
-            return line;
+            return alertScreen.ReadLines(sr);
         }
         /// <summary>
         /// Splits on ';' outside double quotes, so quoted text may hold ';'. Each part is trimmed;

@@ -106,9 +106,7 @@ namespace VelriRen
             SizeF charSize = new SizeF(charWidth, charHeight);
 
             //we need our size to be based upon the displayed size and not the actual size rendered
-            ScreenSizeInfo sizeInfo = LogNextScreen.AddScreenSizeInfo(width, maxRows, maxColumns, screenWidth, screenHeight, charSize, fontSize);
-
-            return sizeInfo;
+            return LogNextScreen.AddScreenSizeInfo(width, maxRows, maxColumns, screenWidth, screenHeight, charSize, fontSize);
         }
 
         /// <summary>

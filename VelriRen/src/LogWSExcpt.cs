@@ -146,8 +146,7 @@ namespace VelriRen
         public string ReadScreen(StreamReader sr)
         {
             exceptScreen = new LogScreen(false, timeStamp, text);
-            string ret = exceptScreen.ReadLines(sr);
-            return ret;
+            return exceptScreen.ReadLines(sr);
         }
         /// <summary>
         /// Splits on commas outside double quotes and trims each part; quotes stay in the text. An

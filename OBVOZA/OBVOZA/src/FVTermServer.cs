@@ -376,8 +376,7 @@ namespace OBVOZA
         if(timeOut != -1)
            r.Timeout = timeOut;
         r.ServicePoint.ConnectionLeaseTimeout = connectionLeaseTimeout;
-        HttpWebResponse resp = (HttpWebResponse)r.GetResponse();
-        return resp;
+        return (HttpWebResponse)r.GetResponse();
      }
 	}
 }

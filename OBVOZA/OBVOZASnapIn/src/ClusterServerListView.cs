@@ -463,9 +463,7 @@ namespace OBVOZA
                 return 0;
             }
 
-            int result = Compare(node1, node2);
-
-            return result;
+            return Compare(node1, node2);
         }
 
         #endregion

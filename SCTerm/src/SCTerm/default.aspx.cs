@@ -29,8 +29,7 @@ namespace SCTerm
 		/// </summary>
 		public override bool Enter(String aidKey)
 		{
-			bool s = base.Enter(aidKey);
-			return s;
+			return base.Enter(aidKey);
 		}
 
 		private void Page_Load(object sender, System.EventArgs e)
