@@ -114,6 +114,8 @@ namespace FVSessionFolder.Tests
 			string key = SignOn("XFERDOWN");
 			string from = Path.Combine(EngineLink.Engine.GetServerInfo().xferRootFolder, "xfersFrom", "Sess" + key + "_down.txt");
 			File.WriteAllText(from, "from host");
+			Assert.Contains("invalid or expired Session", Send("xfer.fvsf/9_00000000/Sess" + key + "_down.txt"));
+			Assert.True(File.Exists(from));
 			Assert.Equal("from host", Send("xfer.fvsf/" + key + "/Sess" + key + "_down.txt"));
 			Assert.False(File.Exists(from));
 		}

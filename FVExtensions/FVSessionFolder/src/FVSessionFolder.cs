@@ -401,7 +401,7 @@ namespace FVExtensions
                 sParam = SCWebSvc.GetSessionKey(request, sParam);   // Map Request Sessionkey key into one SCWebSvc can deal withs
                 sUserID = ValvoRa.HostConnection.GetSessionUser(sParam, ref uploadHostName);
 
-                if (isXFerPath || sUserID != null)
+                if (sUserID != null)
                 {
                     List<string> folders = null;
                     string folderTitle = null;
