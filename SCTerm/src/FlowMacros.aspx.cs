@@ -356,6 +356,9 @@ public partial class Macros_FlowMacros : System.Web.UI.Page
     {
         try
         {
+            Uri manifestUri = new Uri(manifestURL);
+            if (manifestUri.Scheme != Uri.UriSchemeHttp && manifestUri.Scheme != Uri.UriSchemeHttps)
+                throw new ArgumentException("The manifest URL must be an http or https address.");
             XDocument doc = XDocument.Load(manifestURL);
             List<string> certs = new List<string>();
             StringBuilder sb = new StringBuilder();

@@ -224,10 +224,11 @@ namespace SCTerm.Tests
 		public void CertificateThumbprintsFromManifest()
 		{
 			const string cert = "MIIBbjCCAROgAwIBAgIUZBlMSKY4X0OrdV/jlIqNr5X3MM8wCgYIKoZIzj0EAwIwDDEKMAgGA1UEAwwBdDAeFw0yNjEyMTMxNTQ2NDFaFw0zNjEyMTAxNTQ2NDFaMAwxCjAIBgNVBAMMAXQwWTATBgcqhkjOPQIBBggqhkjOPQMBBwNCAASyF5crw0nQn3GY0CfVex5CqcNX4HnJY53mwbi7FVsJwiteP4Cn8LRltviNW4Be4GqMlTj95D32aQdzJAtvVA8Oo1MwUTAdBgNVHQ4EFgQUtMPxXrNwJWbaR8R2fGcr+syLnUQwHwYDVR0jBBgwFoAUtMPxXrNwJWbaR8R2fGcr+syLnUQwDwYDVR0TAQH/BAUwAwEB/zAKBggqhkjOPQQDAgNJADBGAiEA884vZOMV993L7bJ6vMZaHwHqrsXmaLLm8EXq11YqcwgCIQCJ0fAxJzcG5mtsM0yNp569fBZlDhI99kiRL8JAwuGWfA==";
-			string manifest = Path.Combine(Path.GetTempPath(), "SCTerm.Tests.manifest.xml");
+			string manifest = Path.Combine(WebRoot, "SCTerm.Tests.manifest.xml");            // served by the web app
 			File.WriteAllText(manifest, "<OfficeApp><Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><X509Certificate>" + cert + "</X509Certificate></Signature></OfficeApp>");
 			Assert.Equal("{\"status\":\"ok\",\"thumbPrints\":[\"425B81EB4FD18342A898CD87B0BBE00FC5C41FC7\"]}",
-				Action("action=getx509thumbprints", "manifestURL", new Uri(manifest).AbsoluteUri));
+				Action("action=getx509thumbprints", "manifestURL", BaseUrl + "SCTerm.Tests.manifest.xml"));
+			Assert.StartsWith("{\"status\":\"error\"", Action("action=getx509thumbprints", "manifestURL", new Uri(manifest).AbsoluteUri));
 			File.Delete(manifest);
 		}
 
