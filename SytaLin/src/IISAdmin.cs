@@ -553,14 +553,16 @@ namespace SytaLin
                 // either not supplied or doesn't exit - let's see if we can find one in IIS
                 foreach (var pool in poolInfoList)
                 {
-                    // Pools whose names start with "FVTerm" are preferred. Below 4.0 the first
-                    // such pool is taken whatever its runtime. From 4.0 on, only one whose runtime
+                    // Pools whose names start with "FVTerm" are preferred. Below 4.0 only one whose
+                    // runtime is null or "v2.0" qualifies. From 4.0 on, only one whose runtime
                     // is null or "v4.0" qualifies.
                     if (pool.name.StartsWith("FVTerm"))
                     {
                         // found one - check .net version - if Version is < 4.0 exact match is used
                         if ((int)dotNetVersionEnum < (int)FrameworkVersionEnum.Version_4__0)
                         {
+                            if (pool.managedRuntimeVersion != null && pool.managedRuntimeVersion != "v2.0")
+                                continue;
                             poolName = pool.name;
                             poolExists = true;
                             break;

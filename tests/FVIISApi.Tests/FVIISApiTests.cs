@@ -95,6 +95,11 @@ namespace FVIISApi.Tests
             XElement app = StoreEntry("application", "path", "/FVTerm");
             Assert.Equal("FVTerm v4.0", (string)app.Attribute("applicationPool"));
             Assert.Equal(appPath, (string)app.Element("virtualDirectory").Attribute("physicalPath"));
+
+            // Without a pool name a pre-4.0 application goes to an FVTerm pool of its runtime, not to the v4.0 one.
+            SytaLin.IISAdmin.CreateAppPool("FVTerm v2.0", SytaLin.FrameworkVersionEnum.Version_2__0);
+            Assert.True(SytaLin.IISAdmin.CheckVirtualFolder("Default Web Site", "FVTermOld", appPath, "FVTerm", "Version_2__0", null, true));
+            Assert.Equal("FVTerm v2.0", (string)StoreEntry("application", "path", "/FVTermOld").Attribute("applicationPool"));
         }
 
         [Fact]
