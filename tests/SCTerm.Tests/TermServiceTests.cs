@@ -35,8 +35,8 @@ namespace SCTerm.Tests
 			Assert.Contains("MAIN MENU", Value(r, "updStream"));
 			Assert.Contains("USER: TESTER", Value(r, "updStream"));
 			Assert.Equal(key, Value(r, "sessionKey"));
-			Assert.Equal("noconn", Value(Soap("TermClose", "sessionKey", key), "status"));
-			Assert.Equal("ok", Value(Soap("TermClose", "sessionKey", key), "status"));      // already stopped
+			Assert.Equal("ok", Value(Soap("TermClose", "sessionKey", key), "status"));
+			Assert.Equal("noconn", Value(Soap("TermClose", "sessionKey", key), "status"));      // already stopped
 		}
 
 		[Fact]

@@ -51,9 +51,9 @@ namespace SCTerm
         {
             if (!SCWebSvc.TermClose(sessionKey))
             {
-                return new CallResp("ok", "Session already stopped (" + sessionKey + ") / no longer valid...", 0, 0, null);
+                return new CallResp("noconn", "Session already stopped (" + sessionKey + ") / no longer valid...", 0, 0, null);
             }
-            return new CallResp("noconn", "Session was stopped successfully...", 0, 0, null);
+            return new CallResp("ok", "Session was stopped successfully...", 0, 0, null);
         }
 
         [WebMethod(Description = "Check if the active environment is up-to-date")]
