@@ -266,9 +266,21 @@ namespace OBVOZA.SnapIn.Tests
                 admin.DoApply();
                 admin.DoDestroy();
                 Assert.Contains("<Recording>" + recording.Text + "</Recording>", ServiceFixture.Get("getconfig"));
+
+                // A save that does not reach the service is reported.
+                List<string> captions = new List<string>();
+                admin.server.Port = 1;
+                recording.Text = before;
+                using (Timer timer = CloseDialogs(captions))
+                {
+                    admin.DoApply();
+                    admin.DoDestroy();
+                }
+                Assert.Equal(new[] { "Error Saving Server Configuration!" }, captions);
             }
             finally
             {
+                admin.server.Port = ServiceFixture.Port;
                 recording.Text = before;
                 admin.DoApply();
                 admin.DoDestroy();

@@ -38,6 +38,8 @@ namespace OBVOZA
         protected override void OnDestroy()
         {	// save the new config to the server if anything has changed
 			server.ApplyConfigChanges();
+			if (server.ConfigHasChanged)
+				MessageBox.Show("Error="+server.ExceptionInfo,"Error Saving Server Configuration!");
             base.OnDestroy();
         }
 
