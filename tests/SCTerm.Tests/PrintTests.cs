@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Net;
+using System.Runtime.CompilerServices;
 using Xunit;
 using static SCTerm.Tests.WebApp;
 
@@ -22,6 +24,21 @@ namespace SCTerm.Tests
 			Assert.Equal("PRINTED PAGE", Send("print/" + key + "/FVP0001.fvp"));
 			Assert.Contains("invalid or expired Session", Send("print/9_00000000/FVP0001.fvp"));
 			Soap("TermClose", "sessionKey", key);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static void PrintDocOfAMacroWithoutHost()
+		{
+			new FVPrinting.FVPrintDoc(new ZendeTia.ServerMacro());
+		}
+
+		/// <summary>The print document of a macro without a host connection is collected without ending the process.</summary>
+		[Fact]
+		public void PrintDocWithoutHostIsFinalizedQuietly()
+		{
+			PrintDocOfAMacroWithoutHost();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 		}
 	}
 }

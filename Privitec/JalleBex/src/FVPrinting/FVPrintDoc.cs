@@ -170,7 +170,8 @@ namespace FVPrinting {
     /// if the caller forgets; sessionPrintEnded keeps this from happening twice.
     /// </summary>
     ~FVPrintDoc() {
-      EndPrinting();
+      try { EndPrinting(); }
+      catch (Exception) { }
     }
 
     /// <summary>
