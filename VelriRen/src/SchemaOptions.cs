@@ -683,9 +683,12 @@ namespace VelriRen
             }
             catch (Exception ex)
             {
-                // Any failure in loading or parsing ends up here. The fields not yet read keep
-                // their type defaults, such as null font names and zero sizes.
+                // Any failure in loading or parsing ends up here. The settings then start again
+                // from their defaults in a new document, as for a missing file.
                 MessageBox.Show("GetConfig Exception: " + ex.ToString(), "Exception Loading Configuration");
+                cfgDoc = new XmlDocument();
+                cfgDoc.AppendChild(cfgDoc.CreateElement("ViewConfig"));
+                ReadXmlValues();
             }
         }
 

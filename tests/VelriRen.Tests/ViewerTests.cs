@@ -37,6 +37,21 @@ namespace VelriRen.Tests
             return path;
         }
 
+        /// <summary>A stopped timer that closes the modal boxes and keeps their captions once started.</summary>
+        static Timer Closer(List<string> boxes)
+        {
+            Timer closer = new Timer { Interval = 200 };
+            closer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    boxes.Add(f.Text);
+                    f.Close();
+                }
+            };
+            return closer;
+        }
+
         [Fact]
         public void FileOpen_ShowsTheLogAndItsWorkItems_AndSelectingAnItemScrollsTheLog()
         {
@@ -72,15 +87,7 @@ namespace VelriRen.Tests
         {
             string bad = WriteLog("VelriRen-bad.log", "09:15:00:100 [1] Connect        ok", "09:15:01:000 [x] Connect        level is no digit", "09:15:02:000 [1] Connect        ok");
             List<string> boxes = new List<string>();
-            Timer closer = new Timer { Interval = 200 };
-            closer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                {
-                    boxes.Add(f.Text);
-                    f.Close();
-                }
-            };
+            Timer closer = Closer(boxes);
             using (LogViewerForm form = new LogViewerForm())
             {
                 form.Show();
@@ -90,6 +97,32 @@ namespace VelriRen.Tests
                 Paint(form.logViewer);
                 Assert.Null(form.logViewer.lines);
                 Assert.Equal(new[] { "Log File Parsing Exception" }, boxes);
+            }
+        }
+
+        [Fact]
+        public void Options_OfAnEmptySettingsFile_ReportTheErrorAndStartFromTheirDefaults()
+        {
+            string cfg = SchemaOptions.GetConfigFileName("LogViewer");
+            string saved = File.Exists(cfg) ? File.ReadAllText(cfg) : null;
+            File.WriteAllText(cfg, "");
+            List<string> boxes = new List<string>();
+            try
+            {
+                LogViewerOptions options;
+                using (Timer closer = Closer(boxes))
+                {
+                    closer.Start();
+                    options = new LogViewerOptions();
+                }
+                Assert.Equal(new[] { "Exception Loading Configuration" }, boxes);
+                Assert.Equal("Arial", options.BodyFontString);
+                options.BodyFontString = "Courier New";
+                Assert.Equal("Courier New", new LogViewerOptions().BodyFontString);
+            }
+            finally
+            {
+                if (saved == null) File.Delete(cfg); else File.WriteAllText(cfg, saved);
             }
         }
 
